@@ -1,0 +1,47 @@
+using System;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+{
+    /// <summary>
+    /// This is one immutable activity read from the source database. TextData is its raw XML, which
+    /// SourceEntityTextDataHelper turns into name/value pairs.
+    /// </summary>
+    public class SourceActivity
+    {
+        private readonly int _activityId;
+        private readonly string _displayName;
+        /// <summary>
+        /// The group ids are nullable because an activity may belong to no group or group list.
+        /// </summary>
+        private readonly int? _groupId;
+        private readonly int? _groupListId;
+        private readonly DateTimeOffset _startTime;
+        private readonly DateTimeOffset _endTime;
+        private readonly string _textData;
+
+        public int ActivityId => _activityId;
+
+        public string DisplayName => _displayName;
+
+        public int? GroupId => _groupId;
+
+        public int? GroupListId => _groupListId;
+
+        public DateTimeOffset StartTime => _startTime;
+
+        public DateTimeOffset EndTime => _endTime;
+
+        public string TextData => _textData;
+
+        public SourceActivity( int activityId, string displayName, int? groupId, int? groupListId, DateTimeOffset startTime, DateTimeOffset endTime, string textData )
+        {
+            _activityId = activityId;
+            _displayName = displayName;
+            _groupId = groupId;
+            _groupListId = groupListId;
+            _startTime = startTime;
+            _endTime = endTime;
+            _textData = textData;
+        }
+    }
+}

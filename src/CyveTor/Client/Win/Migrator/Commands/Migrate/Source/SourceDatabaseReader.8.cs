@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Threading;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+using Newtonsoft.Json;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+{
+    public partial class SourceDatabaseReader
+    {
+        /// <summary>
+        /// This is lazy. The connection opens on the first MoveNext and closes when enumeration
+        /// ends or the enumerator is disposed. Stopping a foreach early still closes it.
+        /// </summary>
+        public IEnumerable<SourceServer> ReadServers(CancellationToken token)
+        {
+            using (SqlCeConnection db = OpenConnection(token))
+            {
+                // The reader indexes below follow this column order, so a reordered SELECT changes
+                // which column each property gets.
+                foreach (object[] reader in db.Query(@"
+SELECT Id, Title, ServerUrl, PublicKey, AuthenticationId, LastServerId, ConnectionState, UserPreferences, RowVersion, UtcCreated, UtcModified
+FROM Server"))
+                {
+                    yield return new SourceServer
+                    {
+                        Id = (long)reader[0],
+                        Title = (string)reader[1],
+                        ServerUrl = (string)reader[2],
+                        PublicKey = (string)reader[3],
+                        AuthenticationId = (long?)reader[4],
+                        LastServerId = (string)reader[5],
+                        ConnectionState = (string)reader[6],
+                        UserPreferences = (string)reader[7],
+                        RowVersion = (long)reader[8],
+                        UtcCreated = (DateTime)reader[9],
+                        UtcModified = (DateTime)reader[10]
+                    };
+                }
+            }
+        }
+
+        public IEnumerable<SourceTagShortcut> ReadTagShortcuts(CancellationToken token)
+        {
+            using (SqlCeConnection db = OpenConnection(token))
+            {
+                // The KeyCode is kept as stored text and is not parsed here.
+                foreach (object[] reader in db.Query(@"
+SELECT Id, TagId, KeyCode
+FROM TagShortcut"))
+                {
+                    yield return new SourceTagShortcut
+                    {
+                        Id = (long)reader[0],
+                        TagId = (long)reader[1],
+                        KeyCode = (string)reader[2]
+                    };
+                }
+            }
+        }
+
+        /// <summary>
+        /// Only documents whose instance belongs to an enabled tag source are returned. The
+        /// document shares its Id with its TagSourceInstance, which links the two rows. Each Data
+        /// value is parsed as JSON, one record at a time.
+        /// </summary>
+        public IEnumerable<SourceTagSourceInstanceDocument> ReadTagSourceInstanceDocuments(
+            CancellationToken token)
+        {
+            // This is an iterator, so the cancellation check and the connection run on the first
+            // MoveNext, not when the method is called.
+            token.ThrowIfCancellationRequested();
+            using (SqlCeConnection db = OpenConnection(token))
+            {
+                foreach (object[] reader in db.Query(
+@"SELECT  Data
+FROM TagSourceInstanceDocument
+INNER JOIN TagSourceInstance ON TagSourceInstance.Id = TagSourceInstanceDocument.Id
+INNER JOIN TagSource ON TagSource.Id = TagSourceInstance.TagSourceId
+WHERE TagSource.IsEnabled = 1"))
+                {
+                    yield return JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
+                        (string) reader[ 0 ]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads caches of enabled tag sources only, using the same Id join and lazy reading as the
+        /// instance documents.
+        /// </summary>
+        public IEnumerable<SourceTagSourceInstanceCacheDocument> ReadActiveTagCacheDocuments(
+            CancellationToken token)
+        {
+            token.ThrowIfCancellationRequested();
+            using (SqlCeConnection db = OpenConnection(token))
+            {
+                foreach (object[] reader in db.Query(
+@"SELECT  Data
+FROM TagSourceInstanceCacheDocument
+INNER JOIN TagSourceInstance ON TagSourceInstance.Id = TagSourceInstanceCacheDocument.Id
+INNER JOIN TagSource ON TagSource.Id = TagSourceInstance.TagSourceId
+WHERE TagSource.IsEnabled = 1"))
+                {
+                    yield return JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
+                        (string) reader[ 0 ]);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Linq;
+using System.Threading;
+using Finkit.ManicTime.Shared;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBooks
+{
+    public static class FreshBooksHelper
+    {
+        /// <summary>
+        /// Rebuilds the settings in the target shape, copying each field one to one and attaching
+        /// every daily per-project record the source database holds.
+        /// </summary>
+        public static SourceTagSourceInstanceDocument MigrateDocument(SourceTagSourceInstanceDocument document, SourceDatabaseReader sourceDatabaseReader, CancellationToken cancellationToken)
+        {
+            SourceFreshBooksTagSourceSettings sourceTagSourceInstanceTags = (SourceFreshBooksTagSourceSettings) document.Settings.ConvertTo(typeof(SourceFreshBooksTagSourceSettings));
+            // The query is lazy. Records are read only when ToArray runs below, so the
+            // cancellation token is used at that point.
+            var dasdasd = sourceDatabaseReader.GetFreshBooksDailyTimeEntriesPerProject(cancellationToken).Select(x => CreateDocument(x));
+            var targetTagSourceInstanceTags = new FreshBooksTagSourceSettings()
+            {
+                EnableRounding = sourceTagSourceInstanceTags.EnableRounding,
+                FreshBooksOAuthCredentials = sourceTagSourceInstanceTags.FreshBooksOAuthCredentials,
+                GroupByOption = sourceTagSourceInstanceTags.GroupByOption,
+                LastWorkUpdateFrom = sourceTagSourceInstanceTags.LastWorkUpdateFrom,
+                LastWorkUpdateTo = sourceTagSourceInstanceTags.LastWorkUpdateTo,
+                NeverRoundToZero = sourceTagSourceInstanceTags.NeverRoundToZero,
+                ProjectModelItems = sourceTagSourceInstanceTags.ProjectModelItems,
+                RoundingOption = sourceTagSourceInstanceTags.RoundingOption,
+                RoundingPrecisionInMinutes = sourceTagSourceInstanceTags.RoundingPrecisionInMinutes,
+                Documents = dasdasd.ToArray()
+            };
+            document.Settings = targetTagSourceInstanceTags.GetExpandoObject();
+            return document;
+        }
+
+        private static FreshBooksDailyTimeEntryPerProjectDocument CreateDocument(SourceFreshBooksDailyTimeEntryPerProjectDocument sourceDocument)
+        {
+            // Index is built by joining the source Date and ProjectId with an underscore, which is
+            // the layout GetDate and GetProjectId split on.
+            return new FreshBooksDailyTimeEntryPerProjectDocument
+            {
+                PluginOwnedTimeEntryIds = sourceDocument.PluginOwnedTimeEntryIds,
+                Index = sourceDocument.Date + "_" + sourceDocument.ProjectId
+            };
+        }
+    }
+}

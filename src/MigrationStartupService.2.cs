@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Files;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Server;
+using Shared.Storage;
+using Shared.Storage.Common.Schema;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Dto;
+using Shared.Storage.Timelines.ChangeLogs.Schema;
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.StartupServices;
+
+internal partial class MigrationStartupService : IStartupService
+{
+	private void ApplySourceSettings( ref DynamicSettings settings, CancellationToken cancellationToken )
+	{
+		using var mt = MeasureTime.Start( "Migrate persisted_setting" );
+
+		var lastPomodoroStatus = sourceDatabaseReader.TryReadPersistedSetting( "lastpomodorostatus", cancellationToken );
+		if( !lastPomodoroStatus.HasValue )
+			return;
+
+		// A stored status of zero is treated like a missing value, so the target setting keeps
+		// whatever it already had.
+		if( lastPomodoroStatus == 0 )
+			return;
+
+		settings = settings.SetValue( "lastpomodorostatus", lastPomodoroStatus.Value );
+	}
+
+	private void ApplyTargetSettings( MigrationInfo migration, ref DynamicSettings settings, CancellationToken cancellationToken )
+	{
+		using var mt = MeasureTime.Start( "Migrate settings" );
+
+		var result = sourceDatabaseReader.ReadSettingsServerDtos( startupContext, migration, cancellationToken );
+		var lastAutoTagsUpdate = result.Item1;
+		var settingsServerDtos = result.Item2;
+		if( settingsServerDtos.Any() == false )
+			return;
+
+		migration.AddLastAutoTagsUpdate( lastAutoTagsUpdate );
+		// Throws InvalidOperationException if the returned settings do not contain this key; any
+		// non-empty result is expected to hold it.
+		var lastAutoTagsUpdateSetting = settingsServerDtos.First( item => item.Key == "dailytutorial.lastautotagsupdate" );
+
+		// Removes only that one entry so it is stored separately under LastAutoTagsUpdate and not
+		// duplicated inside SettingsDto.
+		var clearedSettings = settingsServerDtos.Except( new[] { lastAutoTagsUpdateSetting } ).ToArray();
+		settings = settings.SetValue( "LastAutoTagsUpdate", lastAutoTagsUpdateSetting );
+		settings = settings.SetValue( "SettingsDto", clearedSettings );
+	}
+
+	private async Task MigrateAsync2( MigrationInfo migration, CancellationToken cancellationToken )
+	{
+		using var mt = MeasureTime.Start( "Migrate timelines" );
+
+		// Runs the migration on a thread-pool thread so the synchronous database reads inside do
+		// not block the caller's thread.
+		await Task.Run( async () => await MigrateChangesInternal( migration, cancellationToken ) );
+	}
+
+	private Change[] ReadChangeLogs( string changeLogName, ChangeLogSchema filesChangeLogSchema, Dictionary<int, int> changeLogKeysMap, Dictionary<int, int> changeLogIdsMap, Dictionary<int, string> idHashMap, Dictionary<string, int> hashIdMap, CancellationToken cancellationToken )
+	{
+		using var mt = MeasureTime.Start( "Read files" );
+		if( changeLogName.Equals( ChangeLogSchemas.Document.ChangeLogName ) )
+		{
+			var folderKeys = new
+								  {
+									  folderKeysHashes = new[]
+														  {
+															  DocumentFolderKeys.GetKeyHash(
+																	DocumentFolderKeys.WebSites ),
+															  DocumentFolderKeys.GetKeyHash(
+																	DocumentFolderKeys.Files )
+														  }
+								  };
+
+			var sourceFolders = sourceDatabaseReader.ReadSourceFolders( folderKeys.folderKeysHashes, cancellationToken );
+			// ToDictionary throws ArgumentException if the reader returns two folders with the
+			// same Id.
+			var folderKeysFolders = new
+										 {
+											 folderKeysFolders = sourceFolders.ToDictionary(
+												   sourceFolder => sourceFolder.Id )
+										 };
+
+			// Collects every required folder key missing from the source, so the error names all
+			// missing folders at once rather than only the first.
+			var nonExistingFolders = folderKeys.folderKeysHashes.Where(
+														 item =>
+														 folderKeysFolders.folderKeysFolders.Values.All(
+															   folder => folder.Key != item ) )
+												.Select(
+														 DocumentFolderKeys.GetDisplayKeyFromKeyHash )
+												.ToArray();
+			if( nonExistingFolders.Any() )
+			{
+				throw new InvalidOperationException( "Missing document folders " +
+													 string.Join( ", ", nonExistingFolders ) + "." );
+			}
+
+			var changes = new List<Change>();
+			// Shared by ref across all folders, so the sequence and index continue from one folder
+			// to the next instead of restarting per folder.
+			RandomSequence randomSequence = null;
+			var randomDocumentIndex = 0;
+
+			// The order of the folder key hashes sets the migration order: web sites first, then
+			// files. First cannot throw here because every hash was checked as present above.
+			foreach( var folderKeysFolder in folderKeys.folderKeysHashes.Select( item => folderKeysFolders.folderKeysFolders.Values.First( folder => folder.Key == item
+																									 ) ) )
+			{
+				TryMigrateFolder( changeLogName, folderKeysFolder.Id, changeLogKeysMap,
+							folderKeysFolders.folderKeysFolders, changes, ref randomSequence,
+							ref randomDocumentIndex );
+			}
+
+			return changes.ToArray();
+		}
+
+		if( changeLogName.Equals( ChangeLogSchemas.ComputerUsage.ChangeLogName ) )
+		{
+			var groupKeys = new
+							{
+								groupeKeysHash = new[]
+												 {
+													 ComputerUsageKeys.GetKeyHash(
+														   ComputerUsageKeys.Active ),
+													 ComputerUsageKeys.GetKeyHash(
+														   ComputerUsageKeys.Away ),
+													 ComputerUsageKeys.GetKeyHash(
+														   ComputerUsageKeys.SessionLocked ),
+													 ComputerUsageKeys.GetKeyHash(
+														   ComputerUsageKeys.PowerOff ),
+												 }
+							};
+			var sourceGroups = sourceDatabaseReader.ReadSourceGroups( groupKeys.groupeKeysHash, cancellationToken );
+			var idGroupKeysMap = new
+								  {
+									  idGroupKeysMap =
+										   sourceGroups.ToDictionary( item => item.Id )
+								  };
+			// All four computer-usage groups are required; if any is missing the whole migration
+			// stops with an error that lists them.
+			var nonExistingGroups = groupKeys.groupeKeysHash.Where(
+									item => idGroupKeysMap.idGroupKeysMap.Values.All( group => group.Key != item ) ).Select(
+										ComputerUsageKeys.GetDisplayKeyFromKeyHash ).ToArray();
+
+			if( nonExistingGroups.Any() )
+			{
+				throw new InvalidOperationException( "Missing group folders " +
+													 string.Join( ", ", nonExistingGroups ) + "." );
+			}
+
+			var changes = new List<Change>();
+			RandomSequence randomSequence = null;
+			var randomDocumentIndex = 0;
+
+			// Only folders that groups point to and that are already in changeLogKeysMap are
+			// loaded; groups with no folder are skipped here.
+			var folderIds = idGroupKeysMap.idGroupKeysMap.Values.Where(
+									item => item.FolderId.HasValue ).Select( item => item.FolderId.Value
+									 ).Distinct().Where( item => changeLogKeysMap.ContainsKey( item ) ).ToArray();
+
+			var folderIdFolderMap = new
+										 {
+											 folderIdFolderMap = new Dictionary<int,
+												SourceFolder>()
+										 };
+			// Skips the database read when no group maps to a known folder, leaving the lookup
+			// empty.
+			if( folderIds.Any() )
+			{
+				var rFolderIds = folderIds;
+				folderIdFolderMap.folderIdFolderMap.AddRange(
+													   sourceDatabaseReader.ReadSourceFolders(
+															 rFolderIds, cancellationToken ).ToDictionary(
+															 item => item.Id ) );
+			}
+
+			// Groups are migrated in the fixed order active, away, session locked, power off,
+			// whatever order the source returned them in.
+			foreach( var sourceGroup in groupKeys.groupeKeysHash.Select( item => idGroupKeysMap.
+																					 idGroupKeysMap.Values.First( group => group.Key == item )
+					) )
+			{
+				TryMigrateEntity( changeLogName, filesChangeLogSchema, sourceGroup.Id, changeLogKeysMap,
+							changeLogIdsMap, idHashMap, idGroupKeysMap.idGroupKeysMap, folderIdFolderMap.folderIdFolderMap, changes,
+							hashIdMap, ref randomSequence, ref randomDocumentIndex );
+			}
+			return changes.ToArray();
+		}
+
+		// Change logs other than documents and computer usage produce no changes.
+		return new Change[ 0 ];
+	}
+
+	private Change[] ReadFolderChanges( string changeLogsName, int changeLog, Dictionary<int, int> changeLogKeysMap, RandomSequence randomSequence, int randomDocumentIdex, CancellationToken cancellationToken )
+	{
+		var folders = new
+					  {
+						  changeLogKeysMap
+					  };
+		using var mt = MeasureTime.Start( "Read files" );
+		{
+			var sourceFolders = sourceDatabaseReader.ReadFolders( changeLog, cancellationToken ).ToArray();
+			var folderKeys = new
+							 {
+								 folderIds = sourceFolders.Select( item => item.Id ).Distinct().Where( item => folders.changeLogKeysMap.ContainsKey( item ) ).ToArray(),
+							 };
+
+			// Returns nothing when none of the folders in this change log are known in
+			// changeLogKeysMap.
+			if( folderKeys.folderIds.Any() == false )
+				return new Change[ 0 ];
+
+			var changes = new List<Change>();
+
+			foreach( var sourceFolder in sourceFolders )
+			{
+				// Every folder read is passed in, but the lookup holds only the folders known in
+				// changeLogKeysMap. The ref arguments change only this method's copies, so the
+				// caller's sequence and index stay the same.
+				TryMigrateFolder( changeLogsName, sourceFolder.Id, folders.changeLogKeysMap,
+							sourceFolders.Where( item => folderKeys.folderIds.Contains( item.Id ) ).ToDictionary( item => item.Id ),
+							changes, ref randomSequence, ref randomDocumentIdex );
+			}
+
+			return changes.ToArray();
+		}
+	}
+}

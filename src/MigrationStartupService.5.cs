@@ -1,0 +1,340 @@
+using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
+using Shared.Storage;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql.Timelines;
+using Shared.Storage.Serialization.Dtos;
+using Shared.Storage.Timelines;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Indexes;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+using Shared.Storage.Timelines.ChangeLogs.Schema;
+using Oblatix.ManicTime.Shared.DeviceInformation;
+using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.SystemInformation;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    internal sealed partial class DelegateCache
+    {
+        internal int GetFolderId(SourceFolder folder)
+        {
+            return SelfHolder217.dxj(folder);
+        }
+
+        /// <summary>
+        /// Tags a batch of changes with its position so later steps can keep batches in order.
+        /// </summary>
+        internal Pair<int, Change[]> PairChangesWithKey(Change[] changes, int index)
+        {
+            return SelfHolder318.efd(index, changes);
+        }
+
+        /// <summary>
+        /// Returns the batch index, the same changes, and their serialized bytes; each change
+        /// becomes a ChangeDto before serializing.
+        /// </summary>
+        internal Triple<int, Change[], byte[]> SerializeChangeGroup(Pair<int, Change[]> pair)
+        {
+            return SelfHolder322.efl(SelfHolder319.eff(pair), SelfHolder320.efh(pair),
+                SelfHolder321.efj(SelfHolder320.efh(pair).Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
+        }
+
+        /// <summary>
+        /// Used as the size measure when chunking serialized batches.
+        /// </summary>
+        internal int GetPayloadSize(Triple<int, Change[], byte[]> triple)
+        {
+            return SelfHolder323.efn(triple);
+        }
+
+        internal bool IsActivityChange(Change change)
+        {
+            return SelfHolder209.dwt(SelfHolder275.ebv(change), EntityTypes.Activity);
+        }
+
+        internal bool HasActivityStartId(SourceActivity activity)
+        {
+            int? startId = SelfHolder241.dzf(activity);
+            return startId.HasValue;
+        }
+
+        /// <summary>
+        /// Reading Value throws InvalidOperationException when the activity has no start id, so
+        /// call HasActivityStartId first.
+        /// </summary>
+        internal int GetActivityStartId(SourceActivity activity)
+        {
+            int? startId = SelfHolder241.dzf(activity);
+            return startId.Value;
+        }
+
+        internal bool HasActivityEndId(SourceActivity activity)
+        {
+            int? endId = SelfHolder240.dzd(activity);
+            return endId.HasValue;
+        }
+
+        /// <summary>
+        /// Reading Value throws InvalidOperationException when the activity has no end id, so call
+        /// HasActivityEndId first.
+        /// </summary>
+        internal int GetActivityEndId(SourceActivity activity)
+        {
+            int? endId = SelfHolder240.dzd(activity);
+            return endId.Value;
+        }
+
+        internal IEnumerable<int> GetGroupIds(SourceGroupList groups)
+        {
+            return SelfHolder252.eab(groups);
+        }
+
+        internal bool HasGroupId2(SourceGroup group)
+        {
+            int? groupId = SelfHolder263.eax(group);
+            return groupId.HasValue;
+        }
+
+        /// <summary>
+        /// Reading Value throws InvalidOperationException when the group has no id, so call
+        /// HasGroupId2 first.
+        /// </summary>
+        internal int GetGroupId(SourceGroup group)
+        {
+            int? groupId = SelfHolder263.eax(group);
+            return groupId.Value;
+        }
+
+        /// <summary>
+        /// Yields 0 when the comparison matches; any other timeline gets the status from
+        /// ConstantProvider.
+        /// </summary>
+        internal int GetTimelineStatus(SourceTimeline timeline)
+        {
+            return SelfHolder047.dkh(SelfHolder324.efp(timeline), StringTable.dao(35840))
+                ? 0
+                : ConstantProvider.dar(4);
+        }
+
+        /// <summary>
+        /// Yields 0 when the timeline's application value matches the Application change-log
+        /// schema; otherwise it gets the status from ConstantProvider.
+        /// </summary>
+        internal int GetTimelineAppStatus(SourceTimeline timeline)
+        {
+            return SelfHolder047.dkh(SelfHolder313.eet(timeline),
+                SelfHolder208.dwr(SelfHolder207.dwp(ChangeLogSchemas.Application)))
+                ? 0
+                : ConstantProvider.dar(4);
+        }
+    }
+
+    [StructLayout(LayoutKind.Auto)]
+    private partial struct MigrateTimelinesStateMachine : IAsyncStateMachine
+    {
+        public int State;
+
+        public AsyncTaskMethodBuilder<Tuple<SourceTimeline, Timeline, ViewTimeline>[]> Builder;
+
+        public MigrationStartupService Service;
+
+        public CancellationToken CancelToken;
+
+        private TimelineFilter TimelineReader;
+
+        private ChangeLogMatcher ChangeReader;
+
+        public MigrationInfo MigrationInfo;
+
+        private IDisposable Subscription;
+
+        private SystemEnvironment SystemEnvironment;
+
+        private List<Tuple<SourceTimeline, Timeline, ViewTimeline>> ResultList;
+
+        private SourceTimeline[] SourceTimelines;
+
+        private Dictionary<SourceTimeline, int> TimelineIndexMap;
+
+        private int TimelineIndex;
+
+        private int ProcessedCount;
+
+        private Dictionary<int, int> IdMap;
+
+        private ConfiguredTaskAwaitable<DeviceInfo>.ConfiguredTaskAwaiter DeviceInfoAwaiter;
+
+        private IEnumerator<SourceTimeline> TimelineEnumerator;
+
+        private Timeline CurrentTimeline;
+
+        private Tuple<ChangeLog, EntityKeyItem[]> ChangeLogResult;
+
+        private ViewTimeline CurrentViewTimeline;
+
+        private ConfiguredTaskAwaitable<Timeline>.ConfiguredTaskAwaiter TimelineAwaiter;
+
+        private IDatabaseTransaction Transaction;
+
+        private ConfiguredTaskAwaitable<IDatabaseTransaction>.ConfiguredTaskAwaiter TransactionAwaiter;
+
+        private ConfiguredTaskAwaitable<ViewTimeline>.ConfiguredTaskAwaiter ViewTimelineAwaiter;
+
+        private TaskAwaiter<Tuple<ChangeLog, EntityKeyItem[]>> ChangeLogTaskAwaiter;
+
+        private IDisposable Lock;
+
+        private ConfiguredTaskAwaitable<ChangeLogIndex>.ConfiguredTaskAwaiter ChangeLogIndexAwaiter;
+
+        private ConfiguredTaskAwaitable.ConfiguredTaskAwaiter VoidAwaiter;
+
+        /// <summary>
+        /// Forwards to the builder so the boxed copy of this struct is the one that resumes after
+        /// each await.
+        /// </summary>
+        [DebuggerHidden]
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        {
+            Builder.SetStateMachine(stateMachine);
+        }
+    }
+
+    /// <summary>
+    /// Shared state for importing one timeline's change log: changes build up in PendingChanges
+    /// until FlushAsync writes them, and ProcessedCount reports progress.
+    /// </summary>
+    internal sealed class ChangeLogImportContext
+    {
+        public int ChangeCount;
+
+        public Timeline Timeline;
+
+        public MigrationStartupService Service;
+
+        public IDatabaseTransaction Transaction;
+
+        public CancellationToken CancelToken;
+
+        /// <summary>
+        /// A concurrent queue, so changes can be added while an earlier batch is being drained.
+        /// </summary>
+        public ConcurrentQueue<Change> PendingChanges;
+
+        public List<EntityKeyItem> EntityKeys;
+
+        public SqlChangeLog SqlChangeLog;
+
+        public int ProcessedCount;
+
+        public Action<long> ProgressCallback;
+
+        public Func<Task> FlushAsync;
+
+        /// <summary>
+        /// Every change is queued for writing, but only Activity changes also record an entity key
+        /// tied to this context's Timeline; Timeline must be set before the first call.
+        /// </summary>
+        internal void QueueChange(Change change)
+        {
+            PendingChanges.Enqueue(change);
+            if (SelfHolder302.edx(SelfHolder275.ebv(change), EntityTypes.Activity))
+                EntityKeys.Add(SelfHolder379.ejv(change, SelfHolder378.ejt(Timeline)));
+        }
+
+        /// <summary>
+        /// Runs one flush: writes the queued changes through the transaction, adds the saved count
+        /// to ProcessedCount, stores the count the store returns back into ChangeCount, and reports
+        /// the running total.
+        /// </summary>
+        internal async Task ProcessChangesAsync()
+        {
+            using (SelfHolder177.duh(StringTable.dao(36857), null))
+            {
+                var result = await SelfHolder383.ekd(Service, Transaction, PendingChanges, ChangeCount,
+                        SelfHolder381.ejz(SqlChangeLog), SelfHolder361.eil(SelfHolder382.ekb(SqlChangeLog)),
+                        false, CancelToken)
+                    .ConfigureAwait(false);
+                // Accumulates across flushes, so ProcessedCount only grows while this context
+                // lives.
+                ProcessedCount += SelfHolder386.ekj(result);
+                // Replaced rather than added to, because the store's result carries the count to
+                // resume from on the next flush.
+                ChangeCount = SelfHolder385.ekh(result);
+                // Receives the cumulative total since the context was created, not just this
+                // batch, so the callback can show overall progress directly.
+                ProgressCallback(ProcessedCount);
+            }
+        }
+    }
+
+    [StructLayout(LayoutKind.Auto)]
+    private partial struct ImportChangeLogStateMachine : IAsyncStateMachine
+    {
+        public int State;
+
+        public AsyncTaskMethodBuilder<Tuple<ChangeLog, EntityKeyItem[]>> Builder;
+
+        public Timeline Timeline;
+
+        public MigrationStartupService Owner;
+
+        public IDatabaseTransaction Transaction;
+
+        public CancellationToken CancelToken;
+
+        public int BatchSize;
+
+        public int ItemCount;
+
+        public Dictionary<int, int> EntityIdMap;
+
+        private ChangeLogImportContext Context;
+
+        public SourceTimeline SourceTimeline;
+
+        private IDisposable Subscription;
+
+        private Dictionary<int, int> IdMapA;
+
+        private Dictionary<int, int> IdMapB;
+
+        private Dictionary<int, int> IdMapC;
+
+        private Dictionary<int, string> NameMap;
+
+        private Dictionary<string, int> KeyMapA;
+
+        private Dictionary<string, int> KeyMapB;
+
+        private Action<Change> ChangeCallback;
+
+        private RandomSequence RandomSequenceA;
+
+        private RandomSequence RandomSequenceB;
+
+        private int Counter;
+
+        private IDisposable Lock;
+
+        private ConfiguredTaskAwaitable<SqlChangeLog>.ConfiguredTaskAwaiter SqlChangeLogAwaiter;
+
+        private IEnumerator<SourceActivity[]> ActivityEnumerator;
+
+        private IDisposable Scope;
+
+        private ConfiguredTaskAwaitable.ConfiguredTaskAwaiter ConfiguredAwaiter;
+
+        private ConfiguredTaskAwaitable<Tuple<int, int>>.ConfiguredTaskAwaiter TupleAwaiter;
+    }
+}
