@@ -6,4 +6,6 @@ internal class NamePair
     public string PrimaryName { get; set; }
 
     public string SecondaryName { get; set; }
+
+    public string EnvironmentID { get; set; }
 }

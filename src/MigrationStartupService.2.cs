@@ -7,16 +7,13 @@ using System.Threading.Tasks;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Files;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Server;
 using Shared.Storage;
-using Shared.Storage.Common.Schema;
 using Shared.Storage.Timelines.ChangeLogs;
-using Shared.Storage.Timelines.ChangeLogs.Dto;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.StartupServices;
 
 internal partial class MigrationStartupService : IStartupService
 {
@@ -76,14 +73,14 @@ internal partial class MigrationStartupService : IStartupService
 								  {
 									  folderKeysHashes = new[]
 														  {
-															  DocumentFolderKeys.GetKeyHash(
+															  DocumentFolderKeys.GetKeyHashFromKey(
 																	DocumentFolderKeys.WebSites ),
-															  DocumentFolderKeys.GetKeyHash(
+															  DocumentFolderKeys.GetKeyHashFromKey(
 																	DocumentFolderKeys.Files )
 														  }
 								  };
 
-			var sourceFolders = sourceDatabaseReader.ReadSourceFolders( folderKeys.folderKeysHashes, cancellationToken );
+			var sourceFolders = sourceDatabaseReader.GetFolders( folderKeys.folderKeysHashes, cancellationToken );
 			// ToDictionary throws ArgumentException if the reader returns two folders with the
 			// same Id.
 			var folderKeysFolders = new
@@ -132,17 +129,17 @@ internal partial class MigrationStartupService : IStartupService
 							{
 								groupeKeysHash = new[]
 												 {
-													 ComputerUsageKeys.GetKeyHash(
+													 ComputerUsageKeys.GetKeyHashFromKey(
 														   ComputerUsageKeys.Active ),
-													 ComputerUsageKeys.GetKeyHash(
+													 ComputerUsageKeys.GetKeyHashFromKey(
 														   ComputerUsageKeys.Away ),
-													 ComputerUsageKeys.GetKeyHash(
+													 ComputerUsageKeys.GetKeyHashFromKey(
 														   ComputerUsageKeys.SessionLocked ),
-													 ComputerUsageKeys.GetKeyHash(
+													 ComputerUsageKeys.GetKeyHashFromKey(
 														   ComputerUsageKeys.PowerOff ),
 												 }
 							};
-			var sourceGroups = sourceDatabaseReader.ReadSourceGroups( groupKeys.groupeKeysHash, cancellationToken );
+			var sourceGroups = sourceDatabaseReader.GetGroups( groupKeys.groupeKeysHash, cancellationToken );
 			var idGroupKeysMap = new
 								  {
 									  idGroupKeysMap =
@@ -164,11 +161,11 @@ internal partial class MigrationStartupService : IStartupService
 			RandomSequence randomSequence = null;
 			var randomDocumentIndex = 0;
 
-			// Only folders that groups point to and that are already in changeLogKeysMap are
+			// Only folders that groups point to and that are not yet in changeLogKeysMap are
 			// loaded; groups with no folder are skipped here.
 			var folderIds = idGroupKeysMap.idGroupKeysMap.Values.Where(
 									item => item.FolderId.HasValue ).Select( item => item.FolderId.Value
-									 ).Distinct().Where( item => changeLogKeysMap.ContainsKey( item ) ).ToArray();
+									 ).Distinct().Where( item => !changeLogKeysMap.ContainsKey( item ) ).ToArray();
 
 			var folderIdFolderMap = new
 										 {
@@ -181,7 +178,7 @@ internal partial class MigrationStartupService : IStartupService
 			{
 				var rFolderIds = folderIds;
 				folderIdFolderMap.folderIdFolderMap.AddRange(
-													   sourceDatabaseReader.ReadSourceFolders(
+													   sourceDatabaseReader.GetFolders(
 															 rFolderIds, cancellationToken ).ToDictionary(
 															 item => item.Id ) );
 			}
@@ -192,7 +189,7 @@ internal partial class MigrationStartupService : IStartupService
 																					 idGroupKeysMap.Values.First( group => group.Key == item )
 					) )
 			{
-				TryMigrateEntity( changeLogName, filesChangeLogSchema, sourceGroup.Id, changeLogKeysMap,
+				TryMigrateGroup( changeLogName, filesChangeLogSchema, sourceGroup.Id, changeLogKeysMap,
 							changeLogIdsMap, idHashMap, idGroupKeysMap.idGroupKeysMap, folderIdFolderMap.folderIdFolderMap, changes,
 							hashIdMap, ref randomSequence, ref randomDocumentIndex );
 			}
@@ -211,13 +208,13 @@ internal partial class MigrationStartupService : IStartupService
 					  };
 		using var mt = MeasureTime.Start( "Read files" );
 		{
-			var sourceFolders = sourceDatabaseReader.ReadFolders( changeLog, cancellationToken ).ToArray();
+			var sourceFolders = sourceDatabaseReader.GetFolders( changeLog, cancellationToken ).ToArray();
 			var folderKeys = new
 							 {
-								 folderIds = sourceFolders.Select( item => item.Id ).Distinct().Where( item => folders.changeLogKeysMap.ContainsKey( item ) ).ToArray(),
+								 folderIds = sourceFolders.Select( item => item.Id ).Distinct().Where( item => !folders.changeLogKeysMap.ContainsKey( item ) ).ToArray(),
 							 };
 
-			// Returns nothing when none of the folders in this change log are known in
+			// Returns nothing when every folder in this change log is already known in
 			// changeLogKeysMap.
 			if( folderKeys.folderIds.Any() == false )
 				return new Change[ 0 ];
@@ -226,7 +223,7 @@ internal partial class MigrationStartupService : IStartupService
 
 			foreach( var sourceFolder in sourceFolders )
 			{
-				// Every folder read is passed in, but the lookup holds only the folders known in
+				// Every folder read is passed in, but the lookup holds only the folders not yet in
 				// changeLogKeysMap. The ref arguments change only this method's copies, so the
 				// caller's sequence and index stay the same.
 				TryMigrateFolder( changeLogsName, sourceFolder.Id, folders.changeLogKeysMap,

@@ -40,7 +40,7 @@ internal partial class MigrationStartupService : IStartupService
         var groupListsById = new Dictionary<int, SourceGroupList>();
         if (groupListIds.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetGroupLists(groupListIds, cancellationToken), x => groupListsById[x.Id] = x);
+            EnumerableExtensions.Each(sourceDatabaseReader.GetGroupLists(groupListIds, cancellationToken), x => groupListsById[x.Id] = x);
 
             // Ids the reader did not return are logged once here; activities that refer to them
             // are skipped later.
@@ -66,7 +66,7 @@ internal partial class MigrationStartupService : IStartupService
         var groupsById = new Dictionary<int, SourceGroup>();
         if (groupIds.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetGroups(groupIds, cancellationToken), x => groupsById[x.Id] = x);
+            EnumerableExtensions.Each(sourceDatabaseReader.GetGroups(groupIds, cancellationToken), x => groupsById[x.Id] = x);
 
             var notProcessedIds = groupIds.Where(x => !groupsById.ContainsKey(x)).ToArray();
             if (notProcessedIds.Any())
@@ -89,7 +89,7 @@ internal partial class MigrationStartupService : IStartupService
         var foldersById = new Dictionary<int, SourceFolder>();
         if (folderIds.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetFolders(folderIds, cancellationToken), x => foldersById[x.Id] = x);
+            EnumerableExtensions.Each(sourceDatabaseReader.GetFolders(folderIds, cancellationToken), x => foldersById[x.Id] = x);
 
             var notProcessedIds = folderIds.Where(x => !foldersById.ContainsKey(x)).ToArray();
             if (notProcessedIds.Any())

@@ -122,7 +122,7 @@ partial class MigrationStartupService : IStartupService
 
         internal ViewTimeline SelectView(Tuple<SourceTimeline, Timeline, ViewTimeline> item) => item.Item3;
 
-        internal int ViewSortKey(Tuple<SourceTimeline, Timeline, ViewTimeline> item) => item.Item3.Id;
+        internal int ViewSortKey(Tuple<SourceTimeline, Timeline, ViewTimeline> item) => item.Item3.TimelineId;
 
         internal int ChangeKey(Change change) => change.Id;
 
@@ -141,7 +141,7 @@ partial class MigrationStartupService : IStartupService
 
         internal bool HasGroupId(SourceGroup group)
         {
-            int? groupId = group.GroupId;
+            int? groupId = group.FolderId;
             // Guard for GroupIdValue: reading Value on an empty nullable throws
             // InvalidOperationException, so filter with this first.
             return groupId.HasValue;
@@ -149,7 +149,7 @@ partial class MigrationStartupService : IStartupService
 
         internal int GroupIdValue(SourceGroup group)
         {
-            int? groupId = group.GroupId;
+            int? groupId = group.FolderId;
             // Throws when GroupId has no value; call only on groups that passed HasGroupId.
             return groupId.Value;
         }

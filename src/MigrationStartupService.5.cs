@@ -10,9 +10,9 @@ using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
-using Oblatix.ManicTime.Shared.DeviceInformation;
-using Oblatix.ManicTime.Shared.StartupServices;
-using Oblatix.ManicTime.Shared.SystemInformation;
+using Finkit.ManicTime.Shared.DeviceInformation;
+using Finkit.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared.SystemInformation;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,7 +29,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         internal int GetFolderId(SourceFolder folder)
         {
-            return SelfHolder217.dxj(folder);
+            return folder.Id;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal Pair<int, Change[]> PairChangesWithKey(Change[] changes, int index)
         {
-            return SelfHolder318.efd(index, changes);
+            return new Pair<int, Change[]>(index, changes);
         }
 
         /// <summary>
@@ -46,8 +46,8 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal Triple<int, Change[], byte[]> SerializeChangeGroup(Pair<int, Change[]> pair)
         {
-            return SelfHolder322.efl(SelfHolder319.eff(pair), SelfHolder320.efh(pair),
-                SelfHolder321.efj(SelfHolder320.efh(pair).Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
+            return new Triple<int, Change[], byte[]>(pair.First, pair.Second,
+                ChangeSerializer.Serialize(pair.Second.Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
         }
 
         /// <summary>
@@ -55,17 +55,17 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int GetPayloadSize(Triple<int, Change[], byte[]> triple)
         {
-            return SelfHolder323.efn(triple);
+            return triple.First;
         }
 
         internal bool IsActivityChange(Change change)
         {
-            return SelfHolder209.dwt(SelfHolder275.ebv(change), EntityTypes.Activity);
+            return change.EntityType == EntityTypes.Activity;
         }
 
         internal bool HasActivityStartId(SourceActivity activity)
         {
-            int? startId = SelfHolder241.dzf(activity);
+            int? startId = activity.SourceGroupListId;
             return startId.HasValue;
         }
 
@@ -75,13 +75,13 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int GetActivityStartId(SourceActivity activity)
         {
-            int? startId = SelfHolder241.dzf(activity);
+            int? startId = activity.SourceGroupListId;
             return startId.Value;
         }
 
         internal bool HasActivityEndId(SourceActivity activity)
         {
-            int? endId = SelfHolder240.dzd(activity);
+            int? endId = activity.SourceGroupId;
             return endId.HasValue;
         }
 
@@ -91,18 +91,18 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int GetActivityEndId(SourceActivity activity)
         {
-            int? endId = SelfHolder240.dzd(activity);
+            int? endId = activity.SourceGroupId;
             return endId.Value;
         }
 
         internal IEnumerable<int> GetGroupIds(SourceGroupList groups)
         {
-            return SelfHolder252.eab(groups);
+            return groups.GroupIds;
         }
 
         internal bool HasGroupId2(SourceGroup group)
         {
-            int? groupId = SelfHolder263.eax(group);
+            int? groupId = group.FolderId;
             return groupId.HasValue;
         }
 
@@ -112,7 +112,7 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int GetGroupId(SourceGroup group)
         {
-            int? groupId = SelfHolder263.eax(group);
+            int? groupId = group.FolderId;
             return groupId.Value;
         }
 
@@ -122,7 +122,7 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int GetTimelineStatus(SourceTimeline timeline)
         {
-            return SelfHolder047.dkh(SelfHolder324.efp(timeline), StringTable.dao(35840))
+            return string.Equals(timeline.SourceType, StringTable.dao(35840))
                 ? 0
                 : ConstantProvider.dar(4);
         }
@@ -133,8 +133,7 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal int GetTimelineAppStatus(SourceTimeline timeline)
         {
-            return SelfHolder047.dkh(SelfHolder313.eet(timeline),
-                SelfHolder208.dwr(SelfHolder207.dwp(ChangeLogSchemas.Application)))
+            return string.Equals(timeline.Key, ChangeLogSchemas.Application.Timeline.Key)
                 ? 0
                 : ConstantProvider.dar(4);
         }
@@ -242,14 +241,14 @@ internal partial class MigrationStartupService : IStartupService
         public Func<Task> FlushAsync;
 
         /// <summary>
-        /// Every change is queued for writing, but only Activity changes also record an entity key
-        /// tied to this context's Timeline; Timeline must be set before the first call.
+        /// Every change is queued for writing, and every change but an Activity also records an entity
+        /// key tied to this context's Timeline; Timeline must be set before the first call.
         /// </summary>
         internal void QueueChange(Change change)
         {
             PendingChanges.Enqueue(change);
-            if (SelfHolder302.edx(SelfHolder275.ebv(change), EntityTypes.Activity))
-                EntityKeys.Add(SelfHolder379.ejv(change, SelfHolder378.ejt(Timeline)));
+            if (change.EntityType != EntityTypes.Activity)
+                EntityKeys.Add(CreateEntityKey(change, Timeline.Schema));
         }
 
         /// <summary>
@@ -259,18 +258,18 @@ internal partial class MigrationStartupService : IStartupService
         /// </summary>
         internal async Task ProcessChangesAsync()
         {
-            using (SelfHolder177.duh(StringTable.dao(36857), null))
+            using (LogScope.Begin(StringTable.dao(36857), null))
             {
-                var result = await SelfHolder383.ekd(Service, Transaction, PendingChanges, ChangeCount,
-                        SelfHolder381.ejz(SqlChangeLog), SelfHolder361.eil(SelfHolder382.ekb(SqlChangeLog)),
+                var result = await Service.writeChangesAsync(Transaction, PendingChanges, ChangeCount,
+                        SqlChangeLog.Table, SqlChangeLog.ChangeLog.Name,
                         false, CancelToken)
                     .ConfigureAwait(false);
                 // Accumulates across flushes, so ProcessedCount only grows while this context
                 // lives.
-                ProcessedCount += SelfHolder386.ekj(result);
+                ProcessedCount += result.Item2;
                 // Replaced rather than added to, because the store's result carries the count to
                 // resume from on the next flush.
-                ChangeCount = SelfHolder385.ekh(result);
+                ChangeCount = result.Item1;
                 // Receives the cumulative total since the context was created, not just this
                 // batch, so the callback can show overall progress directly.
                 ProgressCallback(ProcessedCount);

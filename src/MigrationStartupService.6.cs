@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -43,10 +44,10 @@ internal partial class MigrationStartupService : IStartupService
                 return null;
             }
 
-            // Progress for this timeline is scaled to its share of the whole run, e.g. 250 of 1000
-            // activities reports up to 25 percent.
-            context.ProgressCallback = new SubProgress(progressReport, activityCount,
-                100d * activityCount / totalActivityCount);
+            // Progress for this timeline is scaled to its share of the data copy, e.g. 250 of 1000
+            // activities reports up to a quarter of completionPercent.
+            context.ProgressCallback = progressReport.GetReporter(activityCount,
+                completionPercent * activityCount / totalActivityCount);
 
             SqlChangeLog sqlChangeLog =
                 await targetCoreDatabase.GetChangeLogAsync(transaction, timeline.Id, cancellationToken).ConfigureAwait(false);
@@ -56,7 +57,7 @@ internal partial class MigrationStartupService : IStartupService
             Dictionary<int, int> dateIdsBySourceId = new Dictionary<int, int>();
             Dictionary<int, int> timeIdsBySourceId = new Dictionary<int, int>();
             Dictionary<int, string> tagBySourceId = new Dictionary<int, string>();
-            context.PendingChanges = new List<Change>();
+            context.PendingChanges = new ConcurrentQueue<Change>();
             Dictionary<string, int> tagIdsByTagName = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             Dictionary<string, int> activityTypeIdsByName = new Dictionary<string, int>();
             context.ChangeCount = 0;
@@ -68,10 +69,10 @@ internal partial class MigrationStartupService : IStartupService
                 tagIdsBySourceId, dateIdsBySourceId, tagBySourceId, tagIdsByTagName, cancellationToken);
             // Seeds are taken in queue order, so the first item gives the lower end of the
             // sequence range and the last item the upper end.
-            RandomSequence minSeed = changeLogItems.FirstOrDefault()?.Seed;
-            RandomSequence maxSeed = changeLogItems.LastOrDefault()?.Seed;
+            RandomSequence minSeed = changeLogItems.FirstOrDefault()?.RandomSequence;
+            RandomSequence maxSeed = changeLogItems.LastOrDefault()?.RandomSequence;
             int maxBrowserSourceActivityId = changeLogItems.Any()
-                ? changeLogItems.Max(x => x.BrowserSourceId.GetValueOrDefault())
+                ? changeLogItems.Max(x => x.EntityId)
                 : 0;
 
             changeLogItems.Each(addChange);
@@ -81,11 +82,11 @@ internal partial class MigrationStartupService : IStartupService
             changeLogItems = migrateOldChangeLog(sourceTimeline.ChangeLog, sourceTimeline.Id,
                 tagIdsBySourceId, maxSeed, maxBrowserSourceActivityId, cancellationToken);
             // Keep the earliest seed already found; only fill it in if the recent log was empty.
-            minSeed = minSeed ?? changeLogItems.FirstOrDefault()?.Seed;
+            minSeed = minSeed ?? changeLogItems.FirstOrDefault()?.RandomSequence;
             // An empty older log must not clear the maximum found in the recent log.
-            maxSeed = changeLogItems.LastOrDefault()?.Seed ?? maxSeed;
+            maxSeed = changeLogItems.LastOrDefault()?.RandomSequence ?? maxSeed;
             maxBrowserSourceActivityId = changeLogItems.Any()
-                ? changeLogItems.Max(x => x.BrowserSourceId.GetValueOrDefault())
+                ? changeLogItems.Max(x => x.EntityId)
                 : maxBrowserSourceActivityId;
 
             changeLogItems.Each(addChange);
@@ -115,10 +116,10 @@ internal partial class MigrationStartupService : IStartupService
 
                             // A batch is assumed to yield at least one item, because First, Last
                             // and Max throw on an empty sequence.
-                            minSeed = minSeed ?? activityChangeLogItems.First().Seed;
-                            maxSeed = activityChangeLogItems.Last().Seed;
+                            minSeed = minSeed ?? activityChangeLogItems.First().RandomSequence;
+                            maxSeed = activityChangeLogItems.Last().RandomSequence;
                             maxBrowserSourceActivityId = activityChangeLogItems.Max(x =>
-                                x.BrowserSourceId.GetValueOrDefault());
+                                x.EntityId);
 
                             activityChangeLogItems.Each(addChange);
                         }
@@ -166,7 +167,7 @@ internal partial class MigrationStartupService : IStartupService
                 context.ChangeCount = written.Item1;
             }
 
-            context.ProgressCallback.Report(activityCount);
+            context.ProgressCallback(activityCount);
 
             // A null minimum seed means no items were produced, so the sequence range is left
             // unstamped.

@@ -31,11 +31,11 @@ internal partial class MigrationStartupService : IStartupService
 		using (LogScope.Begin(StringTable.Get(36713), null))
 		{
 			ErrorLogger.Log(LogMessage.Create(StringTable.Get(36734)));
-			StatisticsGroupDto[] groups = sourceDatabaseReader.ReadStatisticsGroups(cancellationToken);
+			StatisticsGroupDto[] groups = StatisticsMigrator.BuildStatisticsGroups(sourceDatabaseReader, cancellationToken);
 			for (int index = 0; index < groups.Length; index++)
 			{
 				StatisticsGroupDto group = groups[index];
-				await statisticsDatabase.SaveGroup(group, cancellationToken).ConfigureAwait(false);
+				await statisticsDatabase.SaveAsync(group, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}
@@ -67,25 +67,25 @@ internal partial class MigrationStartupService : IStartupService
 			LastActiveTagController l = sourceDatabaseReader.ReadLastActiveTagController(cancellationToken);
 			if (l != null)
 			{
-				await lastActiveTagDatabase.SaveLastActiveTagController(l, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(l, cancellationToken).ConfigureAwait(false);
 			}
 
 			LastStopwatchTag l2 = sourceDatabaseReader.ReadLastStopwatchTag(cancellationToken);
 			if (l2 != null)
 			{
-				await lastActiveTagDatabase.SaveLastStopwatchTag(l2, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(l2, cancellationToken).ConfigureAwait(false);
 			}
 
 			LastTimerDurations l3 = sourceDatabaseReader.ReadLastTimerDurations(cancellationToken);
 			if (l3 != null)
 			{
-				await lastActiveTagDatabase.SaveLastTimerDurations(l3, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(l3, cancellationToken).ConfigureAwait(false);
 			}
 
 			LastPomodoroTag l4 = sourceDatabaseReader.ReadLastPomodoroTag(cancellationToken);
 			if (l4 != null)
 			{
-				await lastActiveTagDatabase.SaveLastPomodoroTag(l4, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(l4, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}

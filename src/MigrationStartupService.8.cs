@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
 
 internal partial class MigrationStartupService : IStartupService
 {
@@ -13,68 +14,68 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private async Task MigrateRecentSearchesAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        using (SelfHolder177.duh(StringTable.dao(36580), null))
+        using (LogScope.Begin(StringTable.dao(36580), null))
         {
-            ErrorLogger.dgl(SelfHolder162.dtd(StringTable.dao(36593)));
-            var recentSearches = SelfHolder441.eoq(sourceDatabaseReader, migrationInfo, cancellationToken);
+            ErrorLogger.Log(LogMessage.Create(StringTable.dao(36593)));
+            var recentSearches = sourceDatabaseReader.ReadRecentSearches(migrationInfo, cancellationToken);
             // A null result means nothing was found, so nothing is saved for recent searches.
             if (recentSearches == null)
                 return;
-            await SelfHolder442.eos(recentSearchesDatabase, recentSearches, cancellationToken).ConfigureAwait(false);
+            await recentSearchesDatabase.UpdateRecentSearchesAsync(recentSearches, cancellationToken).ConfigureAwait(false);
         }
     }
 
     private async Task MigrateQuickBooksSettingsAsync(CancellationToken cancellationToken)
     {
-        using (SelfHolder177.duh(StringTable.dao(36564), null))
+        using (LogScope.Begin(StringTable.dao(36564), null))
         {
-            ErrorLogger.dgl(SelfHolder162.dtd(StringTable.dao(36397)));
+            ErrorLogger.Log(LogMessage.Create(StringTable.dao(36397)));
             var quickBooksSettings = QuickBooksSettingsMapper.BuildQuickBooksSettings(sourceDatabaseReader, cancellationToken);
             // Nothing is written when the source holds no QuickBooks settings.
             if (quickBooksSettings is null)
                 return;
-            await SelfHolder444.eow(quickBooksSettingsDatabase, quickBooksSettings, cancellationToken).ConfigureAwait(false);
+            await quickBooksSettingsDatabase.SaveAsync(quickBooksSettings, cancellationToken).ConfigureAwait(false);
         }
     }
 
     private async Task MigrateDynamicSettingsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        using (SelfHolder177.duh(StringTable.dao(36364), null))
+        using (LogScope.Begin(StringTable.dao(36364), null))
         {
-            ErrorLogger.dgl(SelfHolder162.dtd(StringTable.dao(36371)));
-            DynamicSettings settings = SelfHolder019.did();
+            ErrorLogger.Log(LogMessage.Create(StringTable.dao(36371)));
+            DynamicSettings settings = new DynamicSettings();
             // The four steps share one settings value passed by ref, so each sees what the
             // previous ones filled in, and their order decides which one writes last.
-            SelfHolder449.epg(this, migrationInfo, ref settings, cancellationToken);
-            SelfHolder450.epi(this, ref settings, cancellationToken);
-            SelfHolder451.epk(this, ref settings, cancellationToken);
-            SelfHolder452.epm(this, ref settings, cancellationToken);
-            await SelfHolder453.epo(settingsDatabase, settings, cancellationToken).ConfigureAwait(false);
+            ApplyTargetSettings(migrationInfo, ref settings, cancellationToken);
+            ApplySourceSettings(ref settings, cancellationToken);
+            ApplyTagShortcuts(ref settings, cancellationToken);
+            ApplyPinnedTags(ref settings, cancellationToken);
+            await settingsDatabase.SaveAsync(settings, cancellationToken).ConfigureAwait(false);
         }
     }
 
     private async Task MigrateTagSourcesAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        using (SelfHolder177.duh(StringTable.dao(36457), null))
+        using (LogScope.Begin(StringTable.dao(36457), null))
         {
-            ErrorLogger.dgl(SelfHolder162.dtd(StringTable.dao(36478)));
-            var tagSourceInstances = SelfHolder458.epy(sourceDatabaseReader, migrationInfo, cancellationToken);
+            ErrorLogger.Log(LogMessage.Create(StringTable.dao(36478)));
+            var tagSourceInstances = TagSourceHelper.CreateTagSourceInstanceDocuments(sourceDatabaseReader, migrationInfo, cancellationToken);
             // Maps each source tag key to the id of its saved instance, so the combinations read
             // below can point at the new ids rather than the old keys.
             var tagIds = new Dictionary<int, int>();
             foreach (var tagSourceInstance in tagSourceInstances)
             {
                 var tagKey = tagSourceInstance.Item1;
-                var savedInstance = await SelfHolder461.eqe(tagSourceInstanceDatabase, tagSourceInstance.Item2, cancellationToken).ConfigureAwait(false);
-                SelfHolder249.dzv(tagIds, tagKey, SelfHolder466.eqo(savedInstance));
+                var savedInstance = await tagSourceInstanceDatabase.SaveAsync(tagSourceInstance.Item2, cancellationToken).ConfigureAwait(false);
+                tagIds.Add(tagKey, savedInstance.TagSourceInstanceId);
             }
 
             // Must run after every tag source instance is saved, since combinations are resolved
             // through tagIds; running it earlier would see an empty map.
-            var tagCombinations = SelfHolder467.eqq(sourceDatabaseReader, tagIds, cancellationToken);
+            var tagCombinations = TagSourceHelper.CreateTagSourceInstanceCacheDocuments(sourceDatabaseReader, tagIds, cancellationToken);
             foreach (var tagCombination in tagCombinations)
             {
-                await SelfHolder468.eqs(tagCombinationListDatabase, tagCombination, cancellationToken).ConfigureAwait(false);
+                await tagCombinationListDatabase.SaveTagCombinationListAsync(tagCombination, cancellationToken).ConfigureAwait(false);
             }
         }
     }

@@ -10,15 +10,11 @@ using Finkit.ManicTime.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.ChangeLog.ChangeLogItem;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.AutoTagTimeline;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ChangeLog;
 using CyveTor.Client.Win.Migrator.Infrastructure;
-using Shared.Storage.AutoTagTypes;
 using Shared.Storage.Databases;
 using Shared.Storage.Timelines.ChangeLogs;
-using Shared.Storage.Ts;
 
 internal partial class MigrationStartupService : IStartupService
 {

@@ -25,6 +25,7 @@ internal partial class MigrationStartupService : IStartupService
     private readonly TargetCoreDatabase targetCoreDatabase;
     private readonly IDeviceInfoReader deviceInfoReader;
     private readonly ISqlDatabase sqlDatabase;
+    private readonly SqliteSqlDatabaseProvider databaseProvider;
     private readonly ITimelineService timelineService;
     private readonly IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndexDatabase;
     private readonly GlobalAppSettings globalAppSettings;
@@ -65,9 +66,10 @@ internal partial class MigrationStartupService : IStartupService
     {
         this.targetCoreDatabase = targetCoreDatabase;
         this.deviceInfoReader = deviceInfoReader;
+        this.databaseProvider = databaseProvider;
         // The SQL database is opened from a path read from global app settings together with the
         // migrate configuration, so it depends on that setting being present before construction.
-        this.sqlDatabase = SelfHolder196.dvt(databaseProvider, SelfHolder195.dvr(GlobalAppSettingsSnapshotExtensions.Get<string>(GlobalSettingsAdapter.det(globalAppSettings), StringTable.dao(36226)), SelfHolder158.dsv(configuration), null));
+        this.sqlDatabase = databaseProvider.GetDatabase(string.Concat(GlobalAppSettingsSnapshotExtensions.Get<string>(globalAppSettings.ToSnapshot(), StringTable.dao(36226)), configuration.UserDataDirectory, null));
         this.timelineService = timelineService;
         this.changeLogEntityKeyIndexDatabase = changeLogEntityKeyIndexDatabase;
         this.globalAppSettings = globalAppSettings;
@@ -84,9 +86,9 @@ internal partial class MigrationStartupService : IStartupService
 
         // The source reader is built once per service from the configuration and shared by every
         // apply step.
-        this.sourceDatabaseReader = SelfHolder159.dsx(
-            SelfHolder157.dst(configuration),
-            SelfHolder158.dsv(configuration)
+        this.sourceDatabaseReader = new SourceDatabaseReader(
+            configuration.SourceDatabasePath,
+            configuration.UserDataDirectory
         );
     }
 
@@ -98,14 +100,14 @@ internal partial class MigrationStartupService : IStartupService
     {
         // The scope opened here is disposed even when reading the source throws or the token is
         // cancelled.
-        using (SelfHolder177.duh(StringTable.dao(36324), null))
+        using (LogScope.Begin(StringTable.dao(36324), null))
         {
-            TagShortcut[] tagShortcuts = SelfHolder197.dvv(sourceDatabaseReader, cancellationToken);
+            TagShortcut[] tagShortcuts = sourceDatabaseReader.ReadTargetTagShortcuts(cancellationToken);
             // An empty shortcut array leaves settings untouched, so a source with no shortcuts
             // does not overwrite whatever the target already holds under that key.
             if (tagShortcuts.Any<TagShortcut>())
             {
-                settings = SelfHolder021.dih(settings, StringTable.dao(36343), tagShortcuts);
+                settings = settings.SetValue(StringTable.dao(36343), tagShortcuts);
             }
         }
     }
@@ -116,14 +118,14 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private void ApplyPinnedTags(ref Finkit.ManicTime.Shared.DynamicSettings settings, CancellationToken cancellationToken)
     {
-        using (SelfHolder177.duh(StringTable.dao(36290), null))
+        using (LogScope.Begin(StringTable.dao(36290), null))
         {
-            PinnedTag[] pinnedTags = SelfHolder198.dvx(sourceDatabaseReader, cancellationToken);
+            PinnedTag[] pinnedTags = sourceDatabaseReader.ReadTargetPinnedTags(cancellationToken);
             // Unlike tag shortcuts, pinned tags are checked only for null: an empty array is still
             // written, so an empty source list replaces the target's pinned tags.
             if (pinnedTags != null)
             {
-                settings = SelfHolder021.dih(settings, StringTable.dao(36307), pinnedTags);
+                settings = settings.SetValue(StringTable.dao(36307), pinnedTags);
             }
         }
     }

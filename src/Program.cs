@@ -5,12 +5,22 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using CyveTor.Client.Win.Migrator;
+using CyveTor.Client.Win.Migrator.CommandLineParsing;
+using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Infrastructure;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.StartupServices;
 
 internal class Program
 {
 	private static readonly Stopwatch Stopwatch;
 
 	private static bool _requestCancel;
+
+	/// <summary>
+	/// Set once the whole migration has run.
+	/// </summary>
+	internal static bool IsMigrationSuccessful => MigrationResult.Completed;
 
 	private static int Main(string[] args)
 	{
@@ -39,8 +49,16 @@ internal class Program
 
 	private static async Task<int> InternalMainAsync(string[] args, CancellationToken cancellationToken)
 	{
-		ApplicationController program = new ApplicationController();
-		return await program.RunAsync(args, cancellationToken).ConfigureAwait(false);
+		CommandLineParserResult commandLine = CommandLineParserResult.Parse(args);
+		MigratorSettingsSourceSource settingsSource = new MigratorSettingsSourceSource(commandLine.Settings);
+		ApplicationController program = new ApplicationConfigurator()
+			.WithAssembly(typeof(Program).Assembly)
+			.WithAssembly(typeof(StartupServiceController).Assembly)
+			.WithInstance(commandLine)
+			.WithInstance(settingsSource, typeof(MemorySettingsSource), typeof(IDynamicSettingsSourceUpdater))
+			.Configure()
+			.Resolve<ApplicationController>();
+		return await program.RunAsync(cancellationToken).ConfigureAwait(false);
 	}
 
 	private static Assembly OnAssemblyResolve(object _, ResolveEventArgs args)

@@ -11,7 +11,7 @@ internal class QuickBooksSettingsMapper
     /// </summary>
     public static QuickBooksSettings BuildQuickBooksSettings(SourceDatabaseReader source, CancellationToken cancellationToken)
     {
-        var sourceQuickBooksExportSettings = source.GetValue<SourceQuickBooksExportSettings>("QuickBooksExportSettings", cancellationToken);
+        var sourceQuickBooksExportSettings = source.GetQuickBooksExportSettings(cancellationToken);
         
         // With no stored settings there is nothing to carry over, so callers get null rather than
         // an empty settings object.

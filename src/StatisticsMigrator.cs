@@ -108,7 +108,7 @@ internal static class StatisticsMigrator
                         .Select(x => x.FolderId.Value)
                         .ToArray();
 
-                    var groupTags = folderIds.Any() ? reader.ReadGroups(folderIds, cancellationToken).ToArray() : new SourceGroup[0];
+                    var groupTags = folderIds.Any() ? reader.GetGroups(folderIds, cancellationToken).ToArray() : new SourceGroup[0];
 
                     var groupTagIdentifiers = groupTags
                         .Where(x => x.FolderId != null)
@@ -129,7 +129,7 @@ internal static class StatisticsMigrator
                             .ToArray();
 
                         groupNameById = reader
-                            .ReadFolders(identifiers, cancellationToken)
+                            .GetFolders(identifiers, cancellationToken)
                             .ToDictionary(x => x.Id,
                                 x => GetFullName(sourceTimelineName, x));
                     }
@@ -155,7 +155,7 @@ internal static class StatisticsMigrator
 
                     // Each grouped entry gets a fresh random id, so running the migration twice
                     // yields different ids for the same statistic.
-                    statisticsDtos.Add(new StatisticsDto(
+                    statisticsDtos.Add(StatisticsDto.CreateGroupStatisticsDto(
                         Guid.NewGuid().ToString(),
                         globalStatistic.Name,
                         globalStatistic.StatisticsType,
@@ -176,16 +176,16 @@ internal static class StatisticsMigrator
                     String folderName = topStatistic.FolderId.HasValue
                         ? GetFullName(
                             sourceTimelineName,
-                            reader.ReadFolders(new[] { topStatistic.FolderId.Value }, cancellationToken).Single())
+                            reader.GetFolders(new[] { topStatistic.FolderId.Value }, cancellationToken).Single())
                         : null;
 
-                    statisticsDtos.Add(new StatisticsDto(
+                    statisticsDtos.Add(StatisticsDto.CreateTopStatisticsDto(
                         globalStatistic.Name,
                         globalStatistic.StatisticsType,
                         sourceTimeline.Name,
                         globalStatistic.Configuration,
                         topStatistic.Count,
-                        TimeSpan.FromSeconds(topStatistic.MinimumDuration),
+                        topStatistic.MinimumDuration,
                         folderName));
                     continue;
                 }

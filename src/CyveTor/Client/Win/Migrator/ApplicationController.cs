@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Finkit.ManicTime.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.CommandLineParsing;
 using CyveTor.Client.Win.Migrator.Commands.HelpCommand;
+using CyveTor.Client.Win.Migrator.Commands.Migrate;
 
 namespace CyveTor.Client.Win.Migrator
 {
@@ -12,6 +13,8 @@ namespace CyveTor.Client.Win.Migrator
         private readonly StartupServiceController _startupServiceController;
         private readonly CommandLineParserResult _commandLineParserResult;
         private readonly IStartupServiceRegistry _startupServiceRegistry;
+
+        private const string MigrateCommandName = "migrate";
 
         public ApplicationController(
             StartupServiceController startupServiceController,
@@ -25,11 +28,16 @@ namespace CyveTor.Client.Win.Migrator
 
         public async Task<int> RunAsync(CancellationToken cancellationToken)
         {
-            // Only the help command is supported; any other selected name is rejected before any
-            // startup service is registered or started.
+            // Any other selected name is rejected before any startup service is registered or
+            // started.
             if (_commandLineParserResult.SelectedCommandName == HelpCommand.Name)
             {
                 _startupServiceRegistry.Add<HelpCommand>();
+            }
+            else if (_commandLineParserResult.SelectedCommandName == MigrateCommandName)
+            {
+                _startupServiceRegistry.Add<MigrateConfigurationStartupService>();
+                _startupServiceRegistry.Add<MigrationStartupService>();
             }
             else
             {

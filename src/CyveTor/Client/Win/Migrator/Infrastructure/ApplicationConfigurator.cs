@@ -101,6 +101,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
                 // Every type in each assembly is registered as itself, one instance per lifetime
                 // scope.
                 containerBuilder.RegisterAssemblyTypes(assembly).InstancePerLifetimeScope().AsSelf();
+                containerBuilder.RegisterAssemblyModules(assembly);
             }
         }
     }

@@ -3,9 +3,10 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.StartupServices;
+using CyveTor.Client.Win.Migrator.Infrastructure;
 using CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage.Sqlite;
 
@@ -75,7 +76,7 @@ public class MigrateConfigurationStartupService : IStartupService
         {
             // Progress is sized by the source file length in bytes, matching the byte count
             // reported by the copy.
-            var progress = this.progressReport.CreateProgress(new FileInfo(this.SourceDatabasePath).Length, ProgressReport.DefaultStepWeight);
+            var progress = this.progressReport.GetReporter(new FileInfo(this.SourceDatabasePath).Length, ProgressReport.DefaultStepWeight);
             // The copy needs the temporary directory to exist, since the export file is written
             // there.
             if (!Directory.Exists(settings.Value(x => x.TemporaryDataDirectory)))
@@ -83,7 +84,7 @@ public class MigrateConfigurationStartupService : IStartupService
                 Directory.CreateDirectory(settings.Value(x => x.TemporaryDataDirectory));
             }
 
-            await FileCopier.CopyAsync(this.SourceDatabasePath, this.SourceExportDatabaseFileName, true, progress, cancellationToken).ConfigureAwait(false);
+            await FileHelper.CopyAsync(this.SourceDatabasePath, this.SourceExportDatabaseFileName, true, progress, cancellationToken).ConfigureAwait(false);
         }
 
         // Cancellation is checked after the copy so a cancelled run never deletes the temporary
@@ -135,7 +136,7 @@ public class MigrateConfigurationStartupService : IStartupService
             ConsoleWriter.WriteEntry(new ConsoleEntry.Info("Migration completed"));
         }
 
-        this.progressReport.ReportCompletedAll();
+        this.progressReport.ReportCompleted();
         return Task.FromResult(true);
     }
 

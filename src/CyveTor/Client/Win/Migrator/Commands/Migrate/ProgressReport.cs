@@ -5,40 +5,18 @@ using Autofac;
 using Finkit.ManicTime.Shared;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagCategory;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagGroup;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.ChangeLog;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.Group;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.PagesAndCategories.Category;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.Tag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.TimeGroup;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timeline;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ActiveTag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.AutoTagCategory;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.AutoTagGroup;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.AutoTagTimeline;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.Category;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ChangeLog;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.Group;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.Tag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.TimeGroup;
 using CyveTor.Client.Win.Migrator.Infrastructure;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Shared.Helper;
 using Shared.Storage;
-using Shared.Storage.AutoTagTypes;
 using Shared.Storage.Databases;
-using Shared.Storage.Delta.PluginStorage;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
-using Shared.Storage.Timelines.Intervals;
-using Shared.Storage.Timelines.Nodes;
-using Shared.Storage.Timelines.PluginStorage;
 using FormatException = System.FormatException;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate
@@ -53,6 +31,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
       public double Weight { get; set; }
     }
     private readonly List<ProgressStep> ProgressIntervals = new List<ProgressStep>();
+    /// <summary>
+    /// The share of a step outside the data migration, which takes the rest.
+    /// </summary>
+    public const double DefaultStepWeight = 5d;
     /// <summary>
     /// Each call adds a step worth totalPct percent of the whole, e.g. totalPct 40 with totalValue
     /// 200 and value 50 contributes 10.

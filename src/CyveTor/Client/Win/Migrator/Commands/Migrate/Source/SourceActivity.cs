@@ -19,13 +19,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         private readonly DateTimeOffset _endTime;
         private readonly string _textData;
 
-        public int ActivityId => _activityId;
+        public int Id => _activityId;
 
         public string DisplayName => _displayName;
 
-        public int? GroupId => _groupId;
+        public int? SourceGroupId => _groupId;
 
-        public int? GroupListId => _groupListId;
+        public int? SourceGroupListId => _groupListId;
 
         public DateTimeOffset StartTime => _startTime;
 
@@ -42,6 +42,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             _startTime = startTime;
             _endTime = endTime;
             _textData = textData;
+        }
+
+        /// <summary>
+        /// Builds an activity from a row of the activities query: id, name, start, stop, group id,
+        /// group list id and text data, in that order.
+        /// </summary>
+        public static SourceActivity Map(object[] row)
+        {
+            return new SourceActivity((int)row[0], (string)row[1], (int?)row[4], (int?)row[5],
+                new DateTimeOffset((DateTime)row[2], TimeSpan.Zero), new DateTimeOffset((DateTime)row[3], TimeSpan.Zero), (string)row[6]);
         }
     }
 }

@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
-using Finkit.ManicTime.Common.Helpers;
 using Finkit.ManicTime.Common.SqlCe.Helpers;
 using Finkit.ManicTime.Shared.Database;
-using Manictime.Client.Win.Migrator;
+using CyveTor.Client.Win.Migrator;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
-using CyveTor.Client.Win.Migrator.Helpers;
 using Newtonsoft.Json;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport;
 
@@ -94,7 +92,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// until the caller finishes or disposes the enumerator, so callers should not hold it open
         /// longer than needed.
         /// </summary>
-        public IEnumerable<SourceTimeline> GetTimelines(CancellationToken cancellationToken)
+        public IEnumerable<SourceTimeline> GetTimelinesInControlOrder(CancellationToken cancellationToken)
         {
             using (TraceScope.StartLevel(4, "SourceDatabaseReader.GetTimelines"))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
+using Finkit.ManicTime.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -14,10 +15,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceFolder> GetFoldersById(int activityId, CancellationToken cancellationToken)
         {
-            using (var db = DatabaseConnection.CreateConnection(ConnectionString))
+            using (var db = OpenConnection(cancellationToken))
             {
                 var query = String.Format("select Id2, FolderId, StartDate, EndDate FROM Activity WHERE ActivityType=1 AND FolderId = {0} ORDER BY Item_Position", activityId);
-                var results = db.ExecuteQuery(query);
+                var results = db.ExecuteReader(query);
 
                 foreach (var result in results)
                 {
@@ -37,12 +38,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceFolder> GetFoldersByIdAndRange(int[] ids, CancellationToken cancellationToken)
         {
-            using (var db = DatabaseConnection.CreateConnection(ConnectionString))
+            using (var db = OpenConnection(cancellationToken))
             {
                 // The ids are joined into the IN list, so an empty array yields "IN ()", which the
                 // query cannot run.
                 var query = $"select Id2, FolderId, StartDate, EndDate FROM Activity WHERE ActivityType=1 AND FolderId IN ({String.Join(", ", ids)}) ORDER BY Item_Position";
-                var results = db.ExecuteQuery(query);
+                var results = db.ExecuteReader(query);
 
                 foreach (var result in results)
                 {

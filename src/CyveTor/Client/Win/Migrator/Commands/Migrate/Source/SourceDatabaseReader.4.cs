@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
-using Oblatix.ManicTime.Common;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Shared.Database;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -37,7 +38,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                                     WHERE ut.KeyField1 IS NULL AND ut.KeyField2 IS NULL AND ut.KeyField3 IS NULL
                                     AND f.[key] IN (" + string.Join(",", parameters.Select(p => p.Key)) + ")";
 
-                foreach (object[] values in connection.ExecuteRows(folderQuery, parameters))
+                foreach (object[] values in connection.ExecuteReader(folderQuery, parameters))
                 {
                     // Cancellation is checked between rows, so a cancel stops the read partway
                     // through the results rather than only at the start.
@@ -66,7 +67,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                                      FROM [Group] 
                                      WHERE ParentKey IN ({string.Join(",", groupIds)})";
 
-                foreach (object[] values in connection.ExecuteRows(groupsQuery))
+                foreach (object[] values in connection.ExecuteReader(groupsQuery))
                 {
                     cancelToken.ThrowIfCancellationRequested();
 
@@ -102,7 +103,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                                      FROM [Group] 
                                      WHERE Key IN (" + string.Join(",", parameters.Select(p => p.Key)) + ")";
 
-                foreach (object[] values in connection.ExecuteRows(groupQuery, parameters))
+                foreach (object[] values in connection.ExecuteReader(groupQuery, parameters))
                 {
                     cancelToken.ThrowIfCancellationRequested();
 

@@ -8,7 +8,10 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Autofac;
-using Oblatix.ManicTime.Common.Utilities;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Shared.Database;
+using Shared.Storage.Helpers;
+using CyveTor.Client.Win.Migrator.Infrastructure;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target;
 
 #pragma warning disable 8600
@@ -154,22 +157,22 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                             // throws, the catch block's Dispose then releases exactly what was
                             // already opened and nothing more.
                             state = -1;
-                            resource = DbCommandFactory.duh(ResourceLookup.dao(40428), null);
+                            resource = LogScope.Begin(ResourceLookup.dao(40428), null);
                             state = -3;
-                            connection = ConnectionOpener.gmy(Reader, cancelToken);
+                            connection = Reader.OpenConnection(cancelToken);
                             state = -4;
                             cancelToken.ThrowIfCancellationRequested();
                             string groupsSql = string.Concat(ResourceLookup.dao(39504), string.Join<int>(ResourceLookup.dao(36083), ids), ResourceLookup.dao(39717));
                             // All group ids for the requested lists are loaded into memory before
                             // the list rows are read. This lets each list row be matched to its
                             // groups without a second open reader on the same connection.
-                            groupIds = CommandBuilder.gpc(connection, groupsSql, Array.Empty<KeyValuePair<string, object>>())
-                                .Select<object[], Trio<int, int, int>>(GroupOrderingHelper.clc.cll)
-                                .GroupBy<Trio<int, int, int>, int>(GroupOrderingHelper.clc.cll)
-                                .ToDictionary<IGrouping<int, Trio<int, int, int>>, int, int[]>(GroupOrderingHelper.clc.cll, GroupOrderingHelper.clc.het);
+                            groupIds = connection.ExecuteReader(groupsSql, Array.Empty<KeyValuePair<string, object>>())
+                                .Select<object[], (int, int, int)>(values => (values[0].ToInt(), values[1].ToInt(), values[2].ToInt()))
+                                .GroupBy<(int, int, int), int>(trio => trio.Item1)
+                                .ToDictionary<IGrouping<int, (int, int, int)>, int, int[]>(group => group.Key, group => group.OrderBy(trio => trio.Item3).Select(trio => trio.Item2).ToArray());
                             cancelToken.ThrowIfCancellationRequested();
                             string listsSql = string.Concat(ResourceLookup.dao(40443), string.Join<int>(ResourceLookup.dao(36083), ids), ResourceLookup.dao(39717));
-                            rows = CommandBuilder.gpc(connection, listsSql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
+                            rows = connection.ExecuteReader(listsSql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
                             state = -5;
                             break;
                         case 1:
@@ -189,10 +192,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                         // The indexer throws KeyNotFoundException when a list id has no entry from
                         // the groups query. The catch block then disposes everything and rethrows.
                         current = new SourceGroupList(
-                            StringConverter.gpi(row[0]),
-                            ValueReader.gru(row[1]),
-                            DurationConverter.grs(row[2]),
-                            groupIds[StringConverter.gpi(row[0])]);
+                            row[0].ToInt(),
+                            row[1].ToBool(),
+                            row[2].ToIntNullable(),
+                            groupIds[row[0].ToInt()]);
                         // State 1 means one row has been yielded and the reader is still open. The
                         // next MoveNext resumes at case 1.
                         state = 1;
@@ -354,13 +357,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                             state = -1;
                             // The connection is opened first. Cancellation is checked only after
                             // it is stored, so Dispose can close it if the check throws.
-                            connection = ConnectionOpener.gmy(Reader, cancelToken);
+                            connection = Reader.OpenConnection(cancelToken);
                             state = -3;
                             cancelToken.ThrowIfCancellationRequested();
-                            string sql = FileNameProvider.dgp(ResourceLookup.dao(40212), ArgumentMessageFormatter.dfr(ResourceLookup.dao(40076), (object)lookupId));
-                            resource = DbCommandFactory.duh(ResourceLookup.dao(40141), null);
+                            string sql = string.Concat(ResourceLookup.dao(40212), string.Format(ResourceLookup.dao(40076), (object)lookupId));
+                            resource = LogScope.Begin(ResourceLookup.dao(40141), null);
                             state = -4;
-                            rows = CommandBuilder.gpc(connection, sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
+                            rows = connection.ExecuteReader(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
                             state = -5;
                             break;
                         case 1:
@@ -380,13 +383,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                         resource = null;
                         cancelToken.ThrowIfCancellationRequested();
                         current = new SourceActivity(
-                            StringConverter.gpi(row[0]),
-                            NullableConverter.gpk(row[1], null),
-                            DurationConverter.grs(row[2]),
-                            DurationConverter.grs(row[3]),
-                            ColumnPairConverter.gti(ColumnValueReader.gtg(row[ConstantResolver.dar(15)]), ColumnValueReader.gtg(row[5])),
-                            ColumnPairConverter.gti(ColumnValueReader.gtg(row[ConstantResolver.dar(16)]), ColumnValueReader.gtg(row[7])),
-                            NullableConverter.gpk(row[ConstantResolver.dar(34)], null));
+                            row[0].ToInt(),
+                            row[1].ParseToStringOrDefault(null),
+                            row[2].ToIntNullable(),
+                            row[3].ToIntNullable(),
+                            DateTimeHelper.CreateDateTimeOffset(Convert.ToDateTime(row[ConstantResolver.dar(15)]), Convert.ToDateTime(row[5])),
+                            DateTimeHelper.CreateDateTimeOffset(Convert.ToDateTime(row[ConstantResolver.dar(16)]), Convert.ToDateTime(row[7])),
+                            row[ConstantResolver.dar(34)].ParseToStringOrDefault(null));
                         state = 1;
                         return true;
                     }

@@ -2,20 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
-using CyveTor.Client.Win.Migrator.Common.Database.Parameters;
 using CyveTor.Client.Win.Migrator.Common.Database.Reader;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTag.Dto;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.Dto;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Pomodoro;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Pomodoro;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Settings;
-using CyveTor.Client.Win.Migrator.Localization;
-using CyveTor.Client.Win.Migrator.Logging;
-using CyveTor.Client.Win.Migrator.Shared.Dto;
 using Newtonsoft.Json;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
@@ -64,18 +55,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             using (var connection = OpenConnection(cancellationToken))
             {
                 foreach (var values in
-                    SqlCeReader.Read(connection, ""))
+                    SqlCeReader.Read(connection, "select StatisticsId, FolderId, Count, MinimumDuration from TopStatistics"))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    // The positions map to key, group, count and duration in that order.
-                    var topStatistics = new SourceDbTopStatistics
-                    {
-                        Key = SqlCeReader.GetString(values[0]),
-                        Group = SqlCeReader.GetString(values[1]),
-                        Statistics = SqlCeReader.GetLong(values[2]),
-                        Duration = SqlCeReader.GetTimeSpan(values[3])
-                    };
+                    // The positions map to statistic, folder, count and duration in that order.
+                    var topStatistics = SourceDbTopStatistics.Map(values);
                     yield return topStatistics;
                 }
             }

@@ -1,15 +1,10 @@
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Activities;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.EditSessions;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Spreadsheets;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Tags;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TimeCorrections;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timelines;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
+using Finkit.ManicTime.Shared.Database;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -26,50 +21,50 @@ public partial class SourceDatabaseReader
     /// </summary>
     public IEnumerable<SourceTagShortcut> GetTagShortcutsAll(CancellationToken cancellationToken)
     {
-        using IDisposable scope = MeasureScope(nameof(GetTagShortcutsAll), null);
+        using IDisposable scope = LogScope.Begin(nameof(GetTagShortcutsAll), null);
         cancellationToken.ThrowIfCancellationRequested();
         string sql = "SELECT [RecordXml] FROM [TagShortcuts]";
         using SqlCeConnection cn = OpenConnection(cancellationToken);
 
-        foreach (object[] values in ExecuteQuery(cn, sql))
+        foreach (object[] values in cn.ExecuteReader(sql))
         {
             // The RecordXml column is parsed as JSON; a NULL record fails the string cast, and a
             // record parsing to null is still yielded despite the null-forgiving operator.
             SourceTagShortcut tagShortcut = JsonConvert.DeserializeObject<SourceTagShortcut>(
                 (string)values[0],
-                JsonSerializerOptionsHelper.GetSettings())!;
+                SerializerSettings.Default)!;
             yield return tagShortcut;
         }
     }
 
     public IEnumerable<SourceTimeSheet> GetTimesheetsAll(CancellationToken cancellationToken)
     {
-        using IDisposable scope = MeasureScope(nameof(GetTimesheetsAll), null);
+        using IDisposable scope = LogScope.Begin(nameof(GetTimesheetsAll), null);
         cancellationToken.ThrowIfCancellationRequested();
         string sql = "SELECT [RecordXml] FROM [Timesheets]";
         using SqlCeConnection cn = OpenConnection(cancellationToken);
 
         // Unlike GetStatisticsAll, cancellation here is checked only once, before the query, not
         // per row.
-        foreach (object[] values in ExecuteQuery(cn, sql))
+        foreach (object[] values in cn.ExecuteReader(sql))
         {
             SourceTimeSheet tagShortcut = JsonConvert.DeserializeObject<SourceTimeSheet>(
                 (string)values[0],
-                JsonSerializerOptionsHelper.GetSettings())!;
+                SerializerSettings.Default)!;
             yield return tagShortcut;
         }
     }
 
     public IEnumerable<SourceDbStatisticsGroup> GetStatisticsAll(CancellationToken cancellationToken)
     {
-        using IDisposable scope = MeasureScope(nameof(GetStatisticsAll), null);
+        using IDisposable scope = LogScope.Begin(nameof(GetStatisticsAll), null);
         cancellationToken.ThrowIfCancellationRequested();
         string sql = "SELECT * FROM [Statistics]";
         using SqlCeConnection cn = OpenConnection(cancellationToken);
 
         // Rows map by column position, not name, because of SELECT *; a change to the Statistics
         // table's column order silently misassigns fields or fails the casts.
-        foreach (object[] values in ExecuteQuery(cn, sql))
+        foreach (object[] values in cn.ExecuteReader(sql))
         {
             cancellationToken.ThrowIfCancellationRequested();
 

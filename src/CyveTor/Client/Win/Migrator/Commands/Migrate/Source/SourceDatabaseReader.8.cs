@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
+using Finkit.ManicTime.Shared.Database;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
@@ -21,7 +22,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // The reader indexes below follow this column order, so a reordered SELECT changes
                 // which column each property gets.
-                foreach (object[] reader in db.Query(@"
+                foreach (object[] reader in db.ExecuteReader(@"
 SELECT Id, Title, ServerUrl, PublicKey, AuthenticationId, LastServerId, ConnectionState, UserPreferences, RowVersion, UtcCreated, UtcModified
 FROM Server"))
                 {
@@ -48,7 +49,7 @@ FROM Server"))
             using (SqlCeConnection db = OpenConnection(token))
             {
                 // The KeyCode is kept as stored text and is not parsed here.
-                foreach (object[] reader in db.Query(@"
+                foreach (object[] reader in db.ExecuteReader(@"
 SELECT Id, TagId, KeyCode
 FROM TagShortcut"))
                 {
@@ -75,7 +76,7 @@ FROM TagShortcut"))
             token.ThrowIfCancellationRequested();
             using (SqlCeConnection db = OpenConnection(token))
             {
-                foreach (object[] reader in db.Query(
+                foreach (object[] reader in db.ExecuteReader(
 @"SELECT  Data
 FROM TagSourceInstanceDocument
 INNER JOIN TagSourceInstance ON TagSourceInstance.Id = TagSourceInstanceDocument.Id
@@ -98,7 +99,7 @@ WHERE TagSource.IsEnabled = 1"))
             token.ThrowIfCancellationRequested();
             using (SqlCeConnection db = OpenConnection(token))
             {
-                foreach (object[] reader in db.Query(
+                foreach (object[] reader in db.ExecuteReader(
 @"SELECT  Data
 FROM TagSourceInstanceCacheDocument
 INNER JOIN TagSourceInstance ON TagSourceInstance.Id = TagSourceInstanceCacheDocument.Id

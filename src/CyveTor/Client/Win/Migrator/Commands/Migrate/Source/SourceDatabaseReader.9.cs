@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
+using Finkit.ManicTime.Shared.Database;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using Newtonsoft.Json;
@@ -10,12 +11,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     /// <summary>
     ///     Provides raw access to sql ce database.
     /// </summary>
-    public class SourceDatabaseReader
+    public partial class SourceDatabaseReader
     {
         /// <summary>
         ///     Reads <see cref="SourceTimelineShare" />.
         /// </summary>
-        public IEnumerable<SourceTimelineShare> GetTimelineShares(CancellationToken pCancellationToken = default)
+        public IEnumerable<SourceTimelineShare> ReadTimelineShares(CancellationToken pCancellationToken = default)
         {
             const string query = "SELECT TimelineShareID, TimelineID, IsPublic, AllowRenaming, Key FROM TimelineShare";
 
@@ -24,11 +25,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             pCancellationToken.ThrowIfCancellationRequested();
             // The connection stays open until the caller finishes enumerating or disposes the
             // enumerator, so partial enumeration should be disposed.
-            using (var conn = DatabaseSqlCenterHelper.CreateConnection(DatabasePath, pCancellationToken))
+            using (var conn = OpenConnection(pCancellationToken))
             {
                 // Column positions below follow the order in the query text, so the two must
                 // change together.
-                foreach (object[] row in DatabaseSqlCenterHelper.ExecuteReader(conn, query))
+                foreach (object[] row in conn.ExecuteReader(query))
                 {
                     yield return new SourceTimelineShare
                     {
@@ -50,9 +51,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             const string query = "SELECT ServerID, UserID, LastActivityDate, LastTagListUpdate, AllowPublicTagList, Salt, ApproveTagsMode FROM Server";
 
             pCancellationToken.ThrowIfCancellationRequested();
-            using (var conn = DatabaseSqlCenterHelper.CreateConnection(DatabasePath, pCancellationToken))
+            using (var conn = OpenConnection(pCancellationToken))
             {
-                foreach (object[] row in DatabaseSqlCenterHelper.ExecuteReader(conn, query))
+                foreach (object[] row in conn.ExecuteReader(query))
                 {
                     yield return new SourceServer
                     {
@@ -75,9 +76,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             const string query = "SELECT ServerDocumentID, Payload, IsUploaded FROM ServerDocument";
 
             pCancellationToken.ThrowIfCancellationRequested();
-            using (var conn = DatabaseSqlCenterHelper.CreateConnection(DatabasePath, pCancellationToken))
+            using (var conn = OpenConnection(pCancellationToken))
             {
-                foreach (object[] row in DatabaseSqlCenterHelper.ExecuteReader(conn, query))
+                foreach (object[] row in conn.ExecuteReader(query))
                 {
                     var document = JsonConvert.DeserializeObject<SourceServerDocument>(row[1].ToText());
                     // The row key is assigned after deserialization, so it replaces any Id carried

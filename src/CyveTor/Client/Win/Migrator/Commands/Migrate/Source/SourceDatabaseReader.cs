@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
-using Oblatix.ManicTime.Shared.Database;
+using Finkit.ManicTime.Shared.Database;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;

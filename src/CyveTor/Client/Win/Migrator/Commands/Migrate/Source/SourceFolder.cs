@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
@@ -11,7 +14,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         private readonly int _color;
         private readonly string _key;
 
-        public int FolderId => _folderId;
+        public int Id => _folderId;
 
         public string DisplayName => _displayName;
 
@@ -25,6 +28,29 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             _displayName = displayName;
             _color = color;
             _key = key;
+        }
+
+        /// <summary>
+        /// The shape of the readers that see a folder by its keys; only the key and the name carry over.
+        /// </summary>
+        public SourceFolder(string key, string parentKey, string name, string primaryTag)
+            : this(0, name, 0, key)
+        {
+        }
+
+        /// <summary>
+        /// The shape of the readers that see a folder as a dated row; only the id carries over.
+        /// </summary>
+        public SourceFolder(int id, int folderId, DateTime start, DateTime? end)
+            : this(id, null, 0, null)
+        {
+        }
+
+        public static string SeparateWithCommas(IEnumerable<string> values) => string.Join(", ", values);
+
+        public (string FullName, string TimelineName, string Name) GetFullName(string timelineName)
+        {
+            return (timelineName + "/" + DisplayName, timelineName, DisplayName);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         private readonly bool _deleteWhenNotUsed;
         private readonly bool _skipColor;
 
-        public int GroupId => _groupId;
+        public int Id => _groupId;
 
         public string DisplayName => _displayName;
 
@@ -54,6 +54,19 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             _key = key;
             _deleteWhenNotUsed = deleteWhenNotUsed;
             _skipColor = skipColor;
+        }
+
+        /// <summary>
+        /// The shape of the readers that see a group by its keys; only the key and the colors carry over.
+        /// </summary>
+        public SourceGroup(string key, string? parentKey, string tagKey, int activeColor, int inactiveColor, System.TimeSpan duration, string? name, string? textData, bool deleteWhenNotUsed, bool skipColor)
+            : this(0, name ?? key, activeColor, null, null, null, textData, key, deleteWhenNotUsed, skipColor)
+        {
+        }
+
+        public (string FullName, string? TimelineName, string Name, string Key) GetFullName(string? timelineName)
+        {
+            return (timelineName + "/" + DisplayName, timelineName, DisplayName, Key);
         }
 
         public SourceGroup WithoutFolder()

@@ -12,7 +12,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         private readonly int? _color;
         private readonly int[] _groupIds;
 
-        public int GroupListId => _groupListId;
+        public int Id => _groupListId;
 
         public bool DeleteWhenNotUsed => _deleteWhenNotUsed;
 

@@ -1,4 +1,4 @@
-using Oblatix.ManicTime.Shared;
+using Finkit.ManicTime.Shared;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
 {

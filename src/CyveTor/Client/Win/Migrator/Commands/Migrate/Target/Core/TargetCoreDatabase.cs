@@ -8,6 +8,7 @@ using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Databases.Sql.Timelines.Dto;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 {
@@ -19,6 +20,18 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
     {
         private readonly SqlDocumentDatabase documentDatabase;
         private readonly ISqlTimelineDatabaseProvider sqlTimelineDatabaseProvider;
+
+        public TargetCoreDatabase(SqlDocumentDatabase documentDatabase, ISqlTimelineDatabaseProvider sqlTimelineDatabaseProvider)
+        {
+            this.documentDatabase = documentDatabase;
+            this.sqlTimelineDatabaseProvider = sqlTimelineDatabaseProvider;
+            // A view timeline gets its id, change timestamp and updated time from the store.
+            documentDatabase.Configure<ViewTimeline>(c => c
+                .Id(x => x.TimelineId, true)
+                .ChangeTime(x => x.Timestamp)
+                .UpdatedTime(x => x.UpdatedUtcTime, true)
+                .Metadata((x, metadata) => x.With(v => { v.TimelineId = metadata.Id; v.Timestamp = metadata.Timestamp; v.UpdatedUtcTime = metadata.UpdatedTime; })));
+        }
 
         public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
         {
@@ -51,9 +64,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 
         public Task<ViewTimeline> CreateViewTimelineAsync(IDatabaseTransaction transaction, SourceTimeline sourceTimeline, string timelineKey, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
-            // Any missing source or migration field skips creation and returns a completed task
-            // with null, so callers must handle a null timeline.
-            if (sourceTimeline.Name == null || sourceTimeline.Rules == null || migrationInfo.Settings == null || migrationInfo.SourceDbInfo == null || migrationInfo.TargetDbInfo == null)
+            // A missing name or type, or a timeline that its plugin helper rejects, skips creation
+            // and returns a completed task with null, so callers must handle a null timeline.
+            if (sourceTimeline.Name == null || sourceTimeline.Key == null || !TimelinePluginsHelper.MigrateTargetValues(sourceTimeline, timelineKey, migrationInfo, out var viewTimelineKey, out var sourceAddress, out var schemaName, out var properties))
             {
                 return Task.FromResult<ViewTimeline>(null);
             }
@@ -61,20 +74,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             {
                 var viewTimeline = new ViewTimeline().With(x =>
                 {
-                    x.TimelineKey = timelineKey;
-                    x.Name = sourceTimeline.Name;
-                    x.Rules = sourceTimeline.Rules;
-                    x.AnonymousSettings = migrationInfo.Settings.Anonymous;
-                    x.Type = sourceTimeline.Type;
-                    // An empty tag folder is stored as null, so empty and missing are stored the
-                    // same way.
-                    x.TagFolder = !String.IsNullOrEmpty(sourceTimeline.TagFolder) ? sourceTimeline.TagFolder : null;
-                    x.GroupFolder = sourceTimeline.GroupFolder;
-                    x.Color = sourceTimeline.Color;
-                    x.FileExtensions = sourceTimeline.FileExtensions;
-                    x.SourceBrowsers = sourceTimeline.SourceBrowsers;
-                    x.FillGaps = migrationInfo.SourceDbInfo.FillGaps;
-                    x.TagIds = migrationInfo.TargetDbInfo.TagIds;
+                    x.TimelineKey = viewTimelineKey;
+                    x.DisplayName = sourceTimeline.Name;
+                    x.SchemaName = schemaName;
+                    x.BaseSchemaName = sourceTimeline.SchemaName;
+                    x.DisplayOrder = sourceTimeline.DisplayOrder;
+                    x.SourceType = sourceTimeline.SourceType;
+                    x.SourceAddress = sourceAddress;
+                    x.UpdateInterval = sourceTimeline.UpdateInterval;
+                    x.Properties = properties;
                 });
                 return documentDatabase.CreateAsync(transaction, viewTimeline, cancellationToken);
             }
@@ -119,5 +127,17 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             var insertCommandText = "INSERT INTO \"_Sequences\" (Name, Value) VALUES (@" + nameof(name) + ", @" + nameof(value) + ")";
             await transaction.QueryAsync(insertCommandText, DbQueryParameter.Create(nameof(name), name), DbQueryParameter.Create(nameof(value), value), cancellationToken).ConfigureAwait(false);
         }
+
+        /// <summary>Stores one serialized batch of changes as the change log's content row with this id.</summary>
+        public Task UpdateRangeAsync(IDatabaseTransaction transaction, string changeLogKey, int contentId, byte[] content, CancellationToken cancellationToken) =>
+            CreateContentRowAsync(transaction, changeLogKey, contentId, content, cancellationToken);
+
+        /// <summary>Records the sequence of a batch's last change against the batch's content id.</summary>
+        public Task UpdateLastChangeAsync(IDatabaseTransaction transaction, string changeLogKey, string lastSequence, int contentId, CancellationToken cancellationToken) =>
+            CreateChangeRowAsync(transaction, changeLogKey, int.Parse(lastSequence), contentId, cancellationToken);
+
+        /// <summary>Stamps the change log's counter: the number of content rows it holds.</summary>
+        public Task UpdateCounterAsync(IDatabaseTransaction transaction, string name, int value, CancellationToken cancellationToken) =>
+            SetSequenceAsync(transaction, name, value, cancellationToken);
     }
 }

@@ -29,6 +29,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         private string timestamp;
         private string cacheTimestamp;
         private TagCombinationDto[] tagCombinations;
+        private DateTime createdUtc;
 
         public int TagCombinationListId
         {
@@ -52,6 +53,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             get => tagCombinations;
             set => tagCombinations = value;
+        }
+
+        public DateTime CreatedUtc
+        {
+            get => createdUtc;
+            set => createdUtc = value;
         }
     }
 

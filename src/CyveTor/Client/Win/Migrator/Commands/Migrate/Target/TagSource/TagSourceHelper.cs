@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading;
-using CyveTor.Client.Win.Core.TagCombination.Dto;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBooks;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.ServerTags;
 using Newtonsoft.Json;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
@@ -19,7 +20,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             // The source id is kept alongside each new document so callers can build the
             // old-to-new id map used for the cache documents.
-            return sourceDatabaseReader.GetTagSourceInstanceDocumentsIterator(cancellationToken)
+            return sourceDatabaseReader.ReadTagSourceInstanceDocuments(cancellationToken)
                 .MigrateTagSourceInstanceDocuments(sourceDatabaseReader, migrationInfo, cancellationToken)
                 .Select(x => new Tuple<int, TagSourceInstanceDocument>(x.Id, CreateTagSourceInstanceDocument(x)))
                 .ToArray();
@@ -32,7 +33,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             // Materialized once so each map entry can search it without re-reading the source
             // database.
-            var cachedDocuments = sourceDatabaseReader.GetTagSourceInstanceCacheDocumentsIterator(cancellationToken)
+            var cachedDocuments = sourceDatabaseReader.ReadActiveTagCacheDocuments(cancellationToken)
                 .ToArray();
 
             // Only instances that survived migration appear in the map, so caches of skipped
@@ -61,11 +62,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 // reaches the id map.
                 if (tagSourceInstanceDocument.TagSourceProvider == "9RO5T")
                 {
-                    migratedDocument = tagSourceInstanceDocument.MigrateAutoTagDocument(migrationInfo);
+                    migratedDocument = ServerTagsHelper.MigrateDocument(tagSourceInstanceDocument, migrationInfo);
                 }
                 else if (tagSourceInstanceDocument.TagSourceProvider == "9RO5T\"")
                 {
-                    migratedDocument = tagSourceInstanceDocument.MigrateOutlookCalendarDocument(
+                    migratedDocument = FreshBooksHelper.MigrateDocument(
+                        tagSourceInstanceDocument,
                         sourceDatabaseReader,
                         cancellationToken);
                 }
@@ -89,11 +91,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             var tagSourceInstanceDocument = new TagSourceInstanceDocument
             {
-                TagSourceProvider = sourceTagSourceInstanceDocument.TagSourceProvider,
+                ServiceProviderId = sourceTagSourceInstanceDocument.TagSourceProvider,
                 IsVisible = sourceTagSourceInstanceDocument.IsVisible,
                 IsDeleted = sourceTagSourceInstanceDocument.IsDeleted,
                 IconHash = sourceTagSourceInstanceDocument.IconHash,
-                DocumentData = JsonConvert.DeserializeObject<ExpandoObject>(
+                Settings = JsonConvert.DeserializeObject<ExpandoObject>(
                     sourceTagSourceInstanceDocument.DocumentData 
                     ?? string.Empty)
             };
@@ -111,8 +113,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
             return new TagCombinationListDto
             {
-                TagSourceInstanceId = id,
-                Combinations = sourceTagSourceInstanceCacheDocument.TagItems
+                TagCombinationListId = id,
+                TagCombinations = sourceTagSourceInstanceCacheDocument.TagItems
                     .Select(x => new TagCombinationDto(x.TagBrush, x.TagName))
                     .ToArray(),
                 CreatedUtc = sourceTagSourceInstanceCacheDocument.TimeCreatedUtc

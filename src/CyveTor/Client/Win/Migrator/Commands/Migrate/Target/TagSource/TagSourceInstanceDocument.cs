@@ -17,6 +17,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         private ExpandoObject settings;
         private readonly DateTime updatedUtcTime;
         private readonly string timestamp;
+        private bool isVisible;
+        private bool isDeleted;
+        private string iconHash;
 
         public int TagSourceInstanceId =>
             tagSourceInstanceId;
@@ -56,6 +59,24 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
         public string Timestamp =>
             timestamp;
+
+        public bool IsVisible
+        {
+            get => isVisible;
+            set => isVisible = value;
+        }
+
+        public bool IsDeleted
+        {
+            get => isDeleted;
+            set => isDeleted = value;
+        }
+
+        public string IconHash
+        {
+            get => iconHash;
+            set => iconHash = value;
+        }
 
         /// <summary>
         /// Parameterless constructor leaves the id at 0, the time at default and the timestamp

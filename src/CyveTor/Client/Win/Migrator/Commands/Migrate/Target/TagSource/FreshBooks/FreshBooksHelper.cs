@@ -18,7 +18,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
             SourceFreshBooksTagSourceSettings sourceTagSourceInstanceTags = (SourceFreshBooksTagSourceSettings) document.Settings.ConvertTo(typeof(SourceFreshBooksTagSourceSettings));
             // The query is lazy. Records are read only when ToArray runs below, so the
             // cancellation token is used at that point.
-            var dasdasd = sourceDatabaseReader.GetFreshBooksDailyTimeEntriesPerProject(cancellationToken).Select(x => CreateDocument(x));
+            var dasdasd = sourceDatabaseReader.GetFreshBooksDailyTimeEntryPerProjectDocuments(cancellationToken).Select(x => CreateDocument(x));
             var targetTagSourceInstanceTags = new FreshBooksTagSourceSettings()
             {
                 EnableRounding = sourceTagSourceInstanceTags.EnableRounding,

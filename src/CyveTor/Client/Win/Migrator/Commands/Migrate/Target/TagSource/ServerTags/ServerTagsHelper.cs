@@ -1,5 +1,4 @@
 using Finkit.ManicTime.Shared;
-using Finkit.ManicTime.Shared.ServerTags;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 

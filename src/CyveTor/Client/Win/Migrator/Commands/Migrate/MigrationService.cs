@@ -1,0 +1,6 @@
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate
+{
+    public class MigrationService : IMigrationService
+    {
+    }
+}
