@@ -7,10 +7,12 @@ using System.Threading.Tasks;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.StartupServices;
 using Shared.Storage;
 using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
@@ -26,6 +28,11 @@ internal partial class MigrationStartupService : IStartupService
     /// The timelines MigrateTimelines created, in migration order; ImportChangeLog fills their change logs.
     /// </summary>
     private Tuple<SourceTimeline, Timeline, ViewTimeline>[] migratedTimelines = new Tuple<SourceTimeline, Timeline, ViewTimeline>[0];
+
+    /// <summary>
+    /// The target database: the file of the connection string that the configuration step saved.
+    /// </summary>
+    private ISqlDatabase TargetDatabase => databaseProvider.GetDatabase(globalAppSettings.GetCurrentSettings().Value(x => x.DatabaseConnectionString));
 
     private async Task MigrateChangesInternal(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
@@ -46,7 +53,7 @@ internal partial class MigrationStartupService : IStartupService
             sourceTimelines.Each(x => migrationInfo.TimelineNames[x.Id] = x.Name);
 
             var result = new List<Tuple<SourceTimeline, Timeline, ViewTimeline>>();
-            using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
+            using (var transaction = await TargetDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
             {
                 await targetCoreDatabase.CreateEnvironmentDocumentAsync(transaction, deviceInfo.EnvironmentId, cancellationToken).ConfigureAwait(false);
                 foreach (var sourceTimeline in sourceTimelines)
@@ -90,7 +97,7 @@ internal partial class MigrationStartupService : IStartupService
 
             for (var i = 0; i < migratedTimelines.Length; i++)
             {
-                using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
+                using (var transaction = await TargetDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
                 {
                     var changeLog = await migrateChangeLogAsync(migratedTimelines[i].Item2, transaction, migratedTimelines[i].Item1,
                         activityIdMap, activityCounts[i], activityCounts.Sum(), cancellationToken).ConfigureAwait(false);

@@ -68,9 +68,10 @@ namespace ClientMigrator.Tests
         {
             var timesheets = SmallStepsFixture.Documents(fixture.Full, "Timesheet");
 
+            // Source timelines 1 and 2 are migrated under the keys "Applications" and "Documents".
             Assert.Equal(2, timesheets.Length);
-            Assert.Equal(TimelineKeys()[0], (string)timesheets[0]["TimelineKey"]);
-            Assert.Equal(TimelineKeys()[1], (string)timesheets[1]["TimelineKey"]);
+            Assert.Equal("Applications", (string)timesheets[0]["TimelineKey"]);
+            Assert.Equal("Documents", (string)timesheets[1]["TimelineKey"]);
             Assert.Equal(new[] { "projects", "clients" }, timesheets.Select(x => (string)x["GroupFolderKey"]));
             Assert.Equal("7d6c5b4a-3f2e-4d1c-9b0a-8f7e6d5c4b3a", (string)timesheets[1]["GroupListGuid"]);
             Assert.Equal(new[] { 0, 2 }, timesheets[0]["ColumnTypes"].ToObject<int[]>());
@@ -110,8 +111,8 @@ namespace ClientMigrator.Tests
         {
             var searches = (JObject)SmallStepsFixture.Documents(fixture.Full, "RecentSearches").Single()["TimelineSearches"];
 
-            Assert.Equal(new[] { "invoice", "report" }, searches[TimelineKeys()[0]].ToObject<string[]>());
-            Assert.Equal(new[] { "standup" }, searches[TimelineKeys()[1]].ToObject<string[]>());
+            Assert.Equal(new[] { "invoice", "report" }, searches["Applications"].ToObject<string[]>());
+            Assert.Equal(new[] { "standup" }, searches["Documents"].ToObject<string[]>());
             Assert.Equal(2, searches.Count);
         }
 
@@ -130,8 +131,5 @@ namespace ClientMigrator.Tests
             Assert.Equal("design", (string)settings["ItemTagWords"]["Design"]);
             Assert.Empty(SmallStepsFixture.Documents(fixture.Partial, "QuickBooksSettings"));
         }
-
-        /// <summary>The target keys of source timelines 1 and 2.</summary>
-        private string[] TimelineKeys() => new[] { "TODO1", "TODO2" };
     }
 }

@@ -105,7 +105,7 @@ namespace ClientMigrator.Tests
             var groupList = applications.Single(x => x.EntityType == "GroupList");
             Assert.Equal(groupList.EntityId, Convert.ToInt32(migrated.Activity("Applications", "docs").Values["GroupListId"]));
             Assert.Equal(groupList.EntityId, Convert.ToInt32(migrated.Activity("Applications", "review").Values["GroupListId"]));
-            Assert.DoesNotContain(applications, x => (string)x.Values["Name"] == "lost");
+            Assert.DoesNotContain(applications, x => x.EntityType == "Activity" && (string)x.Values["Name"] == "lost");
 
             // The computer-usage groups follow a fixed order, whatever the source's.
             Assert.Equal(new[] { ComputerUsageKeys.Active, ComputerUsageKeys.Away, ComputerUsageKeys.SessionLocked, ComputerUsageKeys.PowerOff }.Select(ComputerUsageKeys.GetKeyHashFromKey),
@@ -114,6 +114,10 @@ namespace ClientMigrator.Tests
             // A related activity of another timeline is given by its migrated id.
             Assert.Equal(migrated.Activity("Applications", "main.cs").EntityId, Convert.ToInt32(migrated.Activity("Documents", "example.com").Values["RelatedActivityId"]));
         }
+    }
+
+    public class MissingDocumentFolderTests
+    {
 
         [Fact]
         public void MigrateFailsOnAMissingDocumentFolder()

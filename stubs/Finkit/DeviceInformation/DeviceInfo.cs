@@ -22,16 +22,13 @@ namespace Finkit.ManicTime.Shared.DeviceInformation
 {
     public class DeviceInfo
     {
-        public DeviceInfo(string environmentId, string deviceName)
+        public DeviceInfo(string environmentId)
         {
             EnvironmentId = environmentId;
-            DeviceName = deviceName;
         }
 
         /// <summary>The same for every run of one user on one machine.</summary>
         public string EnvironmentId { get; }
-
-        public string DeviceName { get; }
     }
 
     public interface IDeviceInfoReader
@@ -45,7 +42,7 @@ namespace Finkit.ManicTime.Shared.DeviceInformation
         {
             var environment = SystemEnvironment.Current;
             var hash = MD5.HashData(Encoding.UTF8.GetBytes(environment.MachineName + "/" + environment.UserName));
-            return Task.FromResult(new DeviceInfo(new Guid(hash).ToString(), environment.MachineName));
+            return Task.FromResult(new DeviceInfo(new Guid(hash).ToString()));
         }
     }
 }

@@ -11,8 +11,6 @@ namespace Shared.Storage.Databases
 {
     public interface IDatabaseTransaction : IDisposable
     {
-        DbConnection Connection { get; }
-        DbTransaction Transaction { get; }
         Task InsertAsync(DbTable table, DbRow[] rows, CancellationToken cancellationToken);
         Task<int> QueryAsync(string commandText, DbQueryParameter parameter1, DbQueryParameter parameter2, CancellationToken cancellationToken);
         Task CommitAsync(CancellationToken cancellationToken);

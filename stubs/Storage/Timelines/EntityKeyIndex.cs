@@ -7,7 +7,7 @@ using Shared.Storage.Timelines.ChangeLogs.Indexes;
 
 namespace Shared.Storage.Timelines.ChangeLogs.Indexes
 {
-    /// <summary>What an index update wrote: the change log's name and the number of keys it now has.</summary>
+    /// <summary>What an index update wrote: the change log's name and the number of keys added.</summary>
     public class ChangeLogIndex
     {
         public ChangeLogIndex(string changeLogName, int count)
@@ -56,16 +56,12 @@ namespace Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey
         public async Task<ChangeLogIndex> AddAsync(IDatabaseTransaction transaction, ChangeLog changeLog, EntityKeyItem[] items, CancellationToken cancellationToken)
         {
             using (var command = ((DatabaseTransaction)transaction).CreateCommand(
-                "CREATE TABLE IF NOT EXISTS \"_EntityKeyIndex\" (ChangeLog TEXT NOT NULL, EntityType TEXT NOT NULL, Key TEXT NOT NULL, Sequence INTEGER NOT NULL, EntityId INTEGER NOT NULL, PRIMARY KEY (ChangeLog, EntityType, Key))"))
+                "CREATE TABLE IF NOT EXISTS \"_EntityKeyIndex\" (ChangeLog TEXT NOT NULL, EntityType TEXT NOT NULL, Key TEXT NOT NULL, Sequence INTEGER NOT NULL, EntityId INTEGER NOT NULL)"))
             {
                 await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
             }
             await transaction.InsertAsync(table, items.Select(x => new DbRow(changeLog.Name, x.EntityType, x.Key, x.Sequence, x.EntityId)).ToArray(), cancellationToken).ConfigureAwait(false);
-            using (var command = ((DatabaseTransaction)transaction).CreateCommand(
-                "SELECT COUNT(*) FROM \"_EntityKeyIndex\" WHERE ChangeLog = @name", DbQueryParameter.Create("name", changeLog.Name)))
-            {
-                return new ChangeLogIndex(changeLog.Name, System.Convert.ToInt32(await command.ExecuteScalarAsync(cancellationToken).ConfigureAwait(false)));
-            }
+            return new ChangeLogIndex(changeLog.Name, items.Length);
         }
     }
 }

@@ -31,10 +31,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         /// <summary>
-        /// The shape of the readers that see a folder by its keys; only the key and the name carry over.
+        /// The shape of the readers that see a folder by its keys; only its key and its tag's key, as
+        /// its name, carry over.
         /// </summary>
-        public SourceFolder(string key, string parentKey, string name, string primaryTag)
-            : this(0, name, 0, key)
+        public SourceFolder(string key, string parentKey, string tagKey, string isPrimaryTag)
+            : this(0, tagKey, 0, key)
         {
         }
 

@@ -57,7 +57,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         /// <summary>
-        /// The shape of the readers that see a group by its keys; only the key and the colors carry over.
+        /// The shape of the readers that see a group by its keys; its active color stands for its color,
+        /// and its parent and tag keys and its duration do not carry over.
         /// </summary>
         public SourceGroup(string key, string? parentKey, string tagKey, int activeColor, int inactiveColor, System.TimeSpan duration, string? name, string? textData, bool deleteWhenNotUsed, bool skipColor)
             : this(0, name ?? key, activeColor, null, null, null, textData, key, deleteWhenNotUsed, skipColor)

@@ -55,8 +55,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         /// <summary>
-        /// The shape of the reader that sees a timeline by its names and view options; only the name
-        /// carries over.
+        /// The shape of the reader that sees a timeline by its names and view options; only the names
+        /// carry over, the name as the timeline's type and schema, the full name as its display name.
         /// </summary>
         public SourceTimeline(string timelineName, string timelineFullName, bool isDefaultTimeline, bool? showTimelineTree, bool? showTimesInLocalTimeZone, bool windowTitles, bool isArchived, TimelineFavoriteType favoriteType, bool isDeleted)
             : this(0, timelineName, timelineFullName, 0, timelineName, timelineName, null, 0, null)
