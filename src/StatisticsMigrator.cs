@@ -182,7 +182,7 @@ internal static class StatisticsMigrator
                     statisticsDtos.Add(StatisticsDto.CreateTopStatisticsDto(
                         globalStatistic.Name,
                         globalStatistic.StatisticsType,
-                        sourceTimeline.Name,
+                        sourceTimelineName,
                         globalStatistic.Configuration,
                         topStatistic.Count,
                         topStatistic.MinimumDuration,

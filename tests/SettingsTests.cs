@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
@@ -12,15 +11,7 @@ namespace ClientMigrator.Tests
         /// <summary>The values of the one settings record that `migrate` leaves, after the change to the sample source.</summary>
         private static JObject MigratedSettings(string change = null)
         {
-            var folder = TestSupport.CreateSampleSource();
-            if (change != null)
-            {
-                using var connection = new SqliteConnection($"Data Source={Path.Combine(folder, TestSupport.SourceFileName)};Pooling=False");
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = change;
-                command.ExecuteNonQuery();
-            }
+            var folder = TestSupport.CreateSampleSource(change);
             var (exitCode, output) = TestSupport.Run(TestSupport.MigrateArguments(folder));
             Assert.True(exitCode == 0, output);
             using (var connection = new SqliteConnection($"Data Source={TestSupport.TargetDatabasePath(folder)};Pooling=False"))

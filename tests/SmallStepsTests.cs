@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -8,31 +7,24 @@ namespace ClientMigrator.Tests
 {
     /// <summary>
     /// Migrates the sample source once as it is, and once without the last stopwatch tag and the
-    /// QuickBooks export settings.
+    /// QuickBooks export settings, with a server timeline that the timeline step leaves out (its
+    /// parent is unknown) and a timesheet and recent searches on it.
     /// </summary>
     public class SmallStepsFixture
     {
         public string Full { get; } = Migrate();
         public string Partial { get; } = Migrate(
-            "DELETE FROM _LastStopwatchTag; UPDATE Settings SET QuickBooksExportJson = NULL;");
+            "DELETE FROM _LastStopwatchTag; UPDATE Settings SET QuickBooksExportJson = NULL;" +
+            "INSERT INTO Timelines VALUES (5, 'Server', 'Server', 5, 'ClassicTimelineAndTag', 'timeline', '9/team/x', 60, NULL);" +
+            "INSERT INTO Timesheets SELECT 3, replace(RecordXml, '\"TimelinesKey\":2', '\"TimelinesKey\":5') FROM Timesheets WHERE Id = 2;" +
+            "UPDATE Settings SET SearchJson = replace(SearchJson, '\"2\":', '\"5\":[\"server\"],\"2\":');");
 
         private static string Migrate(string change = null)
         {
-            var folder = TestSupport.CreateSampleSource();
-            if (change != null)
-                Execute(Path.Combine(folder, TestSupport.SourceFileName), change);
+            var folder = TestSupport.CreateSampleSource(change);
             var (exitCode, output) = TestSupport.Run(TestSupport.MigrateArguments(folder));
             Assert.True(exitCode == 0, output);
             return folder;
-        }
-
-        private static void Execute(string path, string sql)
-        {
-            using var connection = new SqliteConnection($"Data Source={path};Pooling=False");
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = sql;
-            command.ExecuteNonQuery();
         }
 
         /// <summary>The documents of a collection in the target, in id order; none when it was never written.</summary>
@@ -81,6 +73,14 @@ namespace ClientMigrator.Tests
             Assert.Equal(15, (int)timesheets[0]["RoundingPrecision"]);
             Assert.Equal(1, (int)timesheets[0]["RoundingOption"]);
             Assert.True((bool)timesheets[0]["NeverRoundToZero"]);
+        }
+
+        [Fact]
+        public void TimesheetsAndSearchesOfALeftOutTimelineAreLeftOut()
+        {
+            Assert.Equal(new[] { "Applications", "Documents" }, SmallStepsFixture.Documents(fixture.Partial, "Timesheet").Select(x => (string)x["TimelineKey"]));
+            var searches = (JObject)SmallStepsFixture.Documents(fixture.Partial, "RecentSearches").Single()["TimelineSearches"];
+            Assert.Equal(new[] { "Applications", "Documents" }, searches.Properties().Select(x => x.Name));
         }
 
         [Fact]

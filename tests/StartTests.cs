@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace ClientMigrator.Tests
@@ -35,6 +37,23 @@ namespace ClientMigrator.Tests
             Assert.Contains("Overall migration state: 100%", output);
             Assert.Contains("Migration completed", output);
             Assert.True(new FileInfo(TestSupport.TargetDatabasePath(folder)).Length > 0);
+        }
+
+        [Fact]
+        public void OverallProgressOfBothStepsOnlyRisesTo100()
+        {
+            // A hundred more computer-usage activities leave the first (applications) timeline a share below the copy's 5%.
+            var folder = TestSupport.CreateSampleSource(
+                "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 100) " +
+                "INSERT INTO Activities SELECT 1000 + i, 3, 'Active', '2024-03-05 09:00:00', '2024-03-05 09:01:00', 10, NULL, NULL, NULL FROM n;");
+
+            var (exitCode, output) = TestSupport.Run(TestSupport.MigrateArguments(folder));
+
+            Assert.True(exitCode == 0, output);
+            var percentages = Regex.Matches(output, @"Overall migration state: (\d+)%").Select(x => int.Parse(x.Groups[1].Value)).ToArray();
+            Assert.Equal(5, percentages[0]);
+            Assert.Equal(percentages.OrderBy(x => x), percentages);
+            Assert.Equal(100, percentages.Last());
         }
 
         [Fact]

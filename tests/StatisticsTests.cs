@@ -44,9 +44,19 @@ namespace ClientMigrator.Tests
         }
 
         [Fact]
+        public void TopStatisticOfAMissingTimelineKeepsANullSchemaName()
+        {
+            var statistic = MigratedGroups("UPDATE [Statistics] SET TimelineId = 42 WHERE Id = 2;")[0].Document["Statistics"][1];
+
+            Assert.Equal("Top folders", (string)statistic["Name"]);
+            Assert.Equal(JTokenType.Null, statistic["SchemaName"].Type);
+            Assert.Equal(10, (int)statistic["TopCount"]);
+        }
+
+        [Fact]
         public void TopStatisticOfAMissingFolderStopsTheMigration()
         {
-            var folder = Source("UPDATE TopStatistics SET FolderId = 99;");
+            var folder = TestSupport.CreateSampleSource("UPDATE TopStatistics SET FolderId = 99;");
 
             var error = Assert.ThrowsAny<Exception>(() => TestSupport.Run(TestSupport.MigrateArguments(folder)));
 
@@ -54,21 +64,10 @@ namespace ClientMigrator.Tests
             Assert.Empty(Directory.GetFiles(folder, "*Core.db"));
         }
 
-        private static string Source(string change)
-        {
-            var folder = TestSupport.CreateSampleSource();
-            using var connection = new SqliteConnection($"Data Source={Path.Combine(folder, TestSupport.SourceFileName)};Pooling=False");
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = change;
-            command.ExecuteNonQuery();
-            return folder;
-        }
-
         /// <summary>Migrates the sample source, changed by the SQL if any; the stored statistics groups with their keys, in id order.</summary>
         private static List<(string Key, JObject Document)> MigratedGroups(string change)
         {
-            var folder = change == null ? TestSupport.CreateSampleSource() : Source(change);
+            var folder = TestSupport.CreateSampleSource(change);
             var (exitCode, output) = TestSupport.Run(TestSupport.MigrateArguments(folder));
             Assert.True(exitCode == 0, output);
             using var connection = new SqliteConnection($"Data Source={TestSupport.TargetDatabasePath(folder)};Pooling=False");

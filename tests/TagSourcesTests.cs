@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -36,8 +35,7 @@ namespace ClientMigrator.Tests
         [Fact]
         public void ServerTagsOfAnotherAppAreLeftOutWithTheirCache()
         {
-            var folder = TestSupport.CreateSampleSource();
-            Execute(Path.Combine(folder, TestSupport.SourceFileName), @"
+            var folder = TestSupport.CreateSampleSource(@"
 INSERT INTO TagSourceInstance (Id, TagSourceId) VALUES (14, 1);
 INSERT INTO TagSourceInstanceDocument (Id, Data) VALUES (14, '{""Id"":14,""TagSourceProvider"":""9RO5T"",""IconHash"":""d4"",""Settings"":{""appId"":""other-app""}}');
 INSERT INTO TagSourceInstanceCacheDocument (Id, Data) VALUES (14, '{""TagSourceInstanceId"":14,""TagItems"":[{""TagBrush"":[""Other""]}]}');");
@@ -64,15 +62,6 @@ INSERT INTO TagSourceInstanceCacheDocument (Id, Data) VALUES (14, '{""TagSourceI
                     documents.Add(reader.GetInt32(0), JObject.Parse(reader.GetString(1)));
             }
             return documents;
-        }
-
-        private static void Execute(string database, string sql)
-        {
-            using var connection = new SqliteConnection($"Data Source={database};Pooling=False");
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = sql;
-            command.ExecuteNonQuery();
         }
     }
 }

@@ -15,8 +15,11 @@ namespace ClientMigrator.Tests
     {
         public const string SourceFileName = "source.sdf";
 
-        /// <summary>A new folder holding the sample source database, built from stubs/SampleSource/*.sql in name order.</summary>
-        public static string CreateSampleSource()
+        /// <summary>
+        /// A new folder holding the sample source database, built from stubs/SampleSource/*.sql in name order,
+        /// then changed by the SQL if any.
+        /// </summary>
+        public static string CreateSampleSource(string change = null)
         {
             var folder = Directory.CreateTempSubdirectory("migrator-").FullName;
             var root = AppContext.BaseDirectory;
@@ -25,10 +28,11 @@ namespace ClientMigrator.Tests
             using (var connection = new SqliteConnection($"Data Source={Path.Combine(folder, SourceFileName)};Pooling=False"))
             {
                 connection.Open();
-                foreach (var file in Directory.GetFiles(Path.Combine(root, "stubs", "SampleSource"), "*.sql").OrderBy(f => f, StringComparer.Ordinal))
+                var files = Directory.GetFiles(Path.Combine(root, "stubs", "SampleSource"), "*.sql").OrderBy(f => f, StringComparer.Ordinal);
+                foreach (var sql in files.Select(File.ReadAllText).Append(change).Where(x => x != null))
                 {
                     using var command = connection.CreateCommand();
-                    command.CommandText = File.ReadAllText(file);
+                    command.CommandText = sql;
                     command.ExecuteNonQuery();
                 }
             }

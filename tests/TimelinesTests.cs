@@ -122,14 +122,7 @@ namespace ClientMigrator.Tests
         [Fact]
         public void MigrateFailsOnAMissingDocumentFolder()
         {
-            var folder = TestSupport.CreateSampleSource();
-            using (var connection = new SqliteConnection($"Data Source={System.IO.Path.Combine(folder, TestSupport.SourceFileName)};Pooling=False"))
-            {
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = "delete from Folders where Name = 'Files'";
-                command.ExecuteNonQuery();
-            }
+            var folder = TestSupport.CreateSampleSource("delete from Folders where Name = 'Files'");
 
             var error = Record.Exception(() => TestSupport.Run(TestSupport.MigrateArguments(folder)));
 

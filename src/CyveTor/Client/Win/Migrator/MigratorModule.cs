@@ -39,7 +39,7 @@ namespace CyveTor.Client.Win.Migrator
             builder.RegisterType<TimesheetDatabase>();
             builder.RegisterType<SettingsDatabase>();
             builder.RegisterType<QuickBooksSettingsDatabase>();
-            builder.RegisterType<ProgressReport>();
+            builder.RegisterType<ProgressReport>().SingleInstance();
             
             builder.RegisterType<RecentSearchesDatabase>();
 

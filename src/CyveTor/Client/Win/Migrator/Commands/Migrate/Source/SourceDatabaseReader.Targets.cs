@@ -14,11 +14,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     {
         /// <summary>
         /// Each timesheet's source timeline id becomes the key of the timeline that the timeline
-        /// step migrated it to.
+        /// step migrated it to; a timesheet of a timeline that step left out is left out too.
         /// </summary>
         public Timesheet[] ReadTimesheets(MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
             return GetTimesheetsAll(cancellationToken)
+                .Where(x => migrationInfo.SourceTimelineIdToTargetTimelineMap.ContainsKey(x.TimelinesKey))
                 .Select(x => new Timesheet
                 {
                     TimelineKey = migrationInfo.SourceTimelineIdToTargetTimelineMap[x.TimelinesKey].TimelineKey,
@@ -71,16 +72,18 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         /// <summary>
         /// Each timeline's searches are keyed by the key of the timeline that the timeline step
-        /// migrated it to.
+        /// migrated it to; the searches of a timeline that step left out are left out too.
         /// </summary>
         public RecentSearches ReadRecentSearches(MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
             var source = GetRecentSearches(cancellationToken);
             return source == null
                 ? null
-                : new RecentSearches(source.TimelineSearches.ToDictionary(
-                    x => migrationInfo.SourceTimelineIdToTargetTimelineMap[x.Key].TimelineKey,
-                    x => x.Value));
+                : new RecentSearches(source.TimelineSearches
+                    .Where(x => migrationInfo.SourceTimelineIdToTargetTimelineMap.ContainsKey(x.Key))
+                    .ToDictionary(
+                        x => migrationInfo.SourceTimelineIdToTargetTimelineMap[x.Key].TimelineKey,
+                        x => x.Value));
         }
     }
 }
