@@ -34,7 +34,7 @@ namespace ClientMigrator.Tests
 
             Assert.Equal(2, (int)values["lastpomodorostatus"]);
             Assert.Equal("2024-03-01T08:00:00Z", (string)values["LastAutoTagsUpdate"]["Settings"]);
-            Assert.Equal(new[] { "week.firstday" }, values["SettingsDto"].Select(x => (string)x["Key"]));
+            Assert.Equal(new[] { "week.firstday=Monday" }, values["SettingsDto"].Select(x => $"{x["Key"]}={x["Settings"]}"));
             Assert.Equal(new[] { "Design", "Break" }, values["36343"].Select(x => (string)x["Name"]));
             Assert.Equal(new[] { "Client A, Design", "Internal" }, values["36307"].Select(x => (string)x["TagParts"]));
         }

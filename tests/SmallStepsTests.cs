@@ -98,6 +98,7 @@ namespace ClientMigrator.Tests
                 Assert.Equal(new[] { "Client B", "Coding" }, pomodoro["WorkTag"]["Tags"].ToObject<string[]>());
                 Assert.Equal("sprint", (string)pomodoro["WorkTag"]["Notes"]);
                 Assert.Equal(new[] { "Break" }, pomodoro["BreakTag"]["Tags"].ToObject<string[]>());
+                Assert.Equal("coffee", (string)pomodoro["BreakTag"]["Notes"]);
             }
 
             var stopwatch = SmallStepsFixture.Documents(fixture.Full, "LastStopwatchTag").Single();
@@ -121,12 +122,16 @@ namespace ClientMigrator.Tests
         {
             var settings = SmallStepsFixture.Documents(fixture.Full, "QuickBooksSettings").Single();
 
+            Assert.Equal("qb-client", (string)settings["ClientId"]);
             Assert.Equal("qb-secret", (string)settings["ClientSecret"]);
+            Assert.Equal("qb-access", (string)settings["AccessToken"]);
             Assert.Equal("qb-refresh", (string)settings["RefreshToken"]);
             Assert.Equal("4620816365", (string)settings["RealmId"]);
+            Assert.Equal("Invoice", (string)settings["ExportMethod"]);
             Assert.Equal("Online", (string)settings["ExportDestination"]);
             Assert.Equal("INV-", (string)settings["InvoiceReferenceNumberPrefix"]);
             Assert.Equal("Design work", (string)settings["ItemNameMapping"]["Design"]);
+            Assert.Equal("12", (string)settings["ItemAssociations"]["Design"]);
             Assert.Equal("84", (string)settings["AccountsReceivableAssociations"]["Client A"]);
             Assert.Equal("design", (string)settings["ItemTagWords"]["Design"]);
             Assert.Empty(SmallStepsFixture.Documents(fixture.Partial, "QuickBooksSettings"));

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace ClientMigrator.Tests
@@ -34,9 +35,14 @@ namespace ClientMigrator.Tests
 
             Assert.True(exitCode == 0, output);
             Assert.Contains("Copying source database done", output);
-            Assert.Contains("Overall migration state: 100%", output);
             Assert.Contains("Migration completed", output);
-            Assert.True(new FileInfo(TestSupport.TargetDatabasePath(folder)).Length > 0);
+            // The finished database is moved out of the work folder, holding the first step's and the last step's data.
+            Assert.Empty(Directory.GetFiles(Path.Combine(folder, "temp"), "*Core.db*"));
+            using var connection = new SqliteConnection($"Data Source={TestSupport.TargetDatabasePath(folder)};Pooling=False");
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "SELECT (SELECT count(*) FROM ViewTimeline) || ' ' || (SELECT count(*) FROM TagCombinationLists)";
+            Assert.Equal("4 2", command.ExecuteScalar());
         }
 
         [Fact]

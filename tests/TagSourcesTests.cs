@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Data.Sqlite;
@@ -20,6 +21,8 @@ namespace ClientMigrator.Tests
             var idOf = instances.ToDictionary(x => (string)x.Value["ServiceProviderId"], x => x.Key);
             Assert.Equal(new[] { "9RO5T", "9RO5T\"", "TagFile" }, idOf.Keys.OrderBy(x => x));
             Assert.DoesNotContain(idOf.Values, id => id >= 11);
+            Assert.Equal(new[] { "a1", "b2", "c3" }, idOf.Keys.OrderBy(x => x).Select(x => (string)instances[idOf[x]]["IconHash"]));
+            Assert.Equal(new[] { true, true, false }, idOf.Keys.OrderBy(x => x).Select(x => (bool)instances[idOf[x]]["IsVisible"]));
             Assert.Equal("", (string)instances[idOf["9RO5T"]]["Settings"]["ServerId"]);
             var invoicing = instances[idOf["9RO5T\""]]["Settings"];
             Assert.Equal("t-1", (string)invoicing["FreshBooksOAuthCredentials"]["AccessToken"]);
@@ -30,6 +33,7 @@ namespace ClientMigrator.Tests
             Assert.Equal(new[] { idOf["9RO5T"], idOf["TagFile"] }.OrderBy(x => x), lists.Keys.OrderBy(x => x));
             Assert.Equal("Client A", (string)lists[idOf["9RO5T"]]["TagCombinations"].Single()["Tags"][0]);
             Assert.Equal(2, lists[idOf["TagFile"]]["TagCombinations"].Count());
+            Assert.Equal(new DateTime(2024, 3, 2, 9, 30, 0), ((DateTime)lists[idOf["TagFile"]]["CreatedUtc"]).ToUniversalTime());
         }
 
         [Fact]

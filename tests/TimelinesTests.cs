@@ -28,6 +28,8 @@ namespace ClientMigrator.Tests
                 var contents = Query(connection, $"select Content from \"{name}_Content\" order by Id").Select(x => ChangeSerializer.Deserialize((byte[])x)).ToArray();
                 ChangeLogs[(string)changeLog["SchemaName"]] = (changeLog, contents.SelectMany(x => x).ToArray(), contents.Length,
                     Convert.ToInt32(Query(connection, $"select Value from _Sequences where Name = '{name}'").Single()));
+                EntityKeys[(string)changeLog["SchemaName"]] = Query(connection,
+                    $"select EntityType || ':' || EntityId || ':' || Key from _EntityKeyIndex where ChangeLog = '{name}' order by Sequence").Cast<string>().ToArray();
             }
         }
 
@@ -39,6 +41,9 @@ namespace ClientMigrator.Tests
 
         /// <summary>Each change log by its schema: the log, its changes, its content rows and its counter.</summary>
         public Dictionary<string, (JToken ChangeLog, ChangeDto[] Changes, int Rows, int Counter)> ChangeLogs { get; } = new();
+
+        /// <summary>The entity-key index of each change log by its schema, as "EntityType:EntityId:Key".</summary>
+        public Dictionary<string, string[]> EntityKeys { get; } = new();
 
         public ChangeDto Activity(string schema, string name) => ChangeLogs[schema].Changes.Single(x => x.EntityType == "Activity" && (string)x.Values["Name"] == name);
 
@@ -91,8 +96,19 @@ namespace ClientMigrator.Tests
                 Assert.Equal(1, (int)changeLog["FirstSequence"]["Value"]);
                 Assert.Equal(changes.Length, (int)changeLog["LastSequence"]["Value"]);
                 Assert.Equal(rows, counter);
+                Assert.Equal(changes.Count(x => x.EntityType != "Activity"), migrated.EntityKeys[schema].Length);
             }
-            Assert.Equal("main.cs - Editor", (string)migrated.Activity("Applications", "main.cs").Values["Title"]);
+            Assert.Equal(new[] { "Folder:1:\"projects\"", "Group:2:\"terminal\"", "Group:4:\"editor\"", "Group:5:\"browser\"", "GroupList:6:[4,5]" },
+                migrated.EntityKeys["Applications"]);
+            var mainCs = migrated.Activity("Applications", "main.cs").Values;
+            Assert.Equal("main.cs - Editor", (string)mainCs["Title"]);
+            Assert.Equal(new[] { new DateTime(2024, 3, 4, 9, 0, 0), new DateTime(2024, 3, 4, 9, 30, 0) },
+                new[] { mainCs["StartTime"], mainCs["EndTime"] }.Select(x => ((DateTime)x).ToUniversalTime()));
+
+            // A group points at its folder's migrated id (Websites: source 2, migrated 1).
+            var documents = migrated.ChangeLogs["Documents"].Changes;
+            Assert.Equal(documents.Single(x => x.EntityType == "Folder" && (string)x.Values["Name"] == "Websites").EntityId,
+                Convert.ToInt32(documents.Single(x => x.EntityType == "Group" && (string)x.Values["Key"] == "example.com").Values["FolderId"]));
         }
 
         [Fact]

@@ -13,6 +13,6 @@ INSERT INTO _LastActiveTagController (Data) VALUES ('{"Tags":["Client A","Design
 INSERT INTO _LastStopwatchTag (Data) VALUES ('{"Tags":["Internal"],"Notes":"planning"}');
 INSERT INTO _LastTimerDurations (Data) VALUES ('{"Durations":{"Short":"00:05:00","Focus":"00:50:00"}}');
 INSERT INTO Settings (PomodoroSettingsJson, SearchJson, QuickBooksExportJson) VALUES (
- '{"WorkTags":["Client B","Coding"],"WorkNotes":"sprint","BreakTags":["Break"],"BreakNotes":null}',
+ '{"WorkTags":["Client B","Coding"],"WorkNotes":"sprint","BreakTags":["Break"],"BreakNotes":"coffee"}',
  '{"TimelineSearches":{"1":["invoice","report"],"2":["standup"]}}',
  '{"ClientId":"qb-client","ClientSecret":"qb-secret","AccessToken":"qb-access","RefreshToken":"qb-refresh","RealmId":"4620816365","ExportMethod":"Invoice","ExportDestination":"Online","InvoiceReferenceNumberPrefix":"INV-","ItemNameMapping":{"Design":"Design work"},"ItemAssociations":{"Design":"12"},"AccountsReceivableAssociations":{"Client A":"84"},"ItemTagWords":{"Design":"design"}}');
