@@ -32,11 +32,19 @@ internal class Program
 		Console.CancelKeyPress += delegate(object _, ConsoleCancelEventArgs e)
 		{
 			e.Cancel = true;
+			_requestCancel = true;
 			cts.Cancel();
 		};
 		// This blocks until the migration finishes. A failure surfaces here wrapped in an
-		// AggregateException.
-		result = InternalMainAsync(args, cts.Token).Result;
+		// AggregateException; after Ctrl+C the run ends as not successful.
+		try
+		{
+			result = InternalMainAsync(args, cts.Token).Result;
+		}
+		catch (AggregateException) when (_requestCancel)
+		{
+			result = 1;
+		}
 		if (_requestCancel)
 		{
 			Func<TimeSpan> getElapsed = () => Stopwatch.Elapsed;

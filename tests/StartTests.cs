@@ -31,7 +31,11 @@ namespace ClientMigrator.Tests
         {
             var folder = TestSupport.CreateSampleSource();
 
-            var (exitCode, output) = TestSupport.Run(TestSupport.MigrateArguments(folder));
+            // The source may be open elsewhere while it is copied.
+            int exitCode;
+            string output;
+            using (File.Open(Path.Combine(folder, TestSupport.SourceFileName), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                (exitCode, output) = TestSupport.Run(TestSupport.MigrateArguments(folder));
 
             Assert.True(exitCode == 0, output);
             Assert.Contains("Copying source database done", output);

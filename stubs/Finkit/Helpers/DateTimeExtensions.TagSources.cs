@@ -11,10 +11,5 @@ namespace Finkit.ManicTime.Shared
         {
             return DateTimeOffset.FromUnixTimeSeconds(long.Parse(value, CultureInfo.InvariantCulture)).UtcDateTime;
         }
-
-        public static string GetCurrentCultureDefaultStringFormat(this DateTime value)
-        {
-            return value.ToString(CultureInfo.CurrentCulture);
-        }
     }
 }

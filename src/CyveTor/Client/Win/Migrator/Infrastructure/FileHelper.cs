@@ -11,7 +11,8 @@ public static class FileHelper {
 		// Checking before each open stops a cancelled request from creating or truncating the
 		// destination.
 		cancellationToken.ThrowIfCancellationRequested();
-		using (var source = File.Open(sourceFileName, FileMode.Open)) {
+		// The source is only read, and may be open elsewhere.
+		using (var source = File.Open(sourceFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 			cancellationToken.ThrowIfCancellationRequested();
 			// With overwrite false, CreateNew throws if the destination already exists.
 			using (var destination = File.Open(destinationFileName, overwrite ? FileMode.Create : FileMode.CreateNew)) {

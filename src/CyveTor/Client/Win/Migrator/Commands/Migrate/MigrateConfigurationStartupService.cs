@@ -119,15 +119,13 @@ public class MigrateConfigurationStartupService : IStartupService
     {
         if (Program.IsMigrationSuccessful)
         {
-            var settings = this.appSettings.GetCurrentSettings();
             ConsoleWriter.WriteEntry(new ConsoleEntry.Info("Moving migrated database"));
             // File.Move throws if the target database already exists, so a leftover target file
             // stops the stop step here before the source is touched.
             File.Move(this.TemporaryTargetDatabasePath, this.TargetDatabasePath);
-            // This reads the settings saved by StartAsync, which set UserDataDirectory to the
-            // target file name, so the source is deleted only if that value is null or empty at
-            // stop time.
-            if (string.IsNullOrEmpty((string)settings.Value(x => x.UserDataDirectory)))
+            // StartAsync saved the target file name as UserDataDirectory, so the value read before
+            // that decides: the source is deleted only when none was configured.
+            if (string.IsNullOrEmpty(this.UserDataDirectory))
             {
                 ConsoleWriter.WriteEntry(new ConsoleEntry.Info("Deleting source database"));
                 File.Delete(this.SourceDatabasePath);

@@ -38,10 +38,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceFolder> GetFoldersByIdAndRange(int[] ids, CancellationToken cancellationToken)
         {
+            // The ids are joined into the IN list, and "IN ()" cannot run, so no ids yield no rows.
+            if (ids.Length == 0)
+                yield break;
+
             using (var db = OpenConnection(cancellationToken))
             {
-                // The ids are joined into the IN list, so an empty array yields "IN ()", which the
-                // query cannot run.
                 var query = $"select Id2, FolderId, StartDate, EndDate FROM Activity WHERE ActivityType=1 AND FolderId IN ({String.Join(", ", ids)}) ORDER BY Item_Position";
                 var results = db.ExecuteReader(query);
 

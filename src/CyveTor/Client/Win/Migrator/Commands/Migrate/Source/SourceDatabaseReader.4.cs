@@ -31,10 +31,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 // Only the generated placeholder names are joined into the SQL, for example "IN
                 // (@Name0,@Name1)". Rows are limited to folders whose user tag has all three key
                 // fields null.
-                string folderQuery = @"SELECT f.[key], f.ParentKey, ut.Key, ut.IsPrimaryTag, at.Key, at.ActiveColor, at.InactiveColor 
+                string folderQuery = @"SELECT f.[key], f.ParentKey, ut.[Key], ut.IsPrimaryTag, at.[Key], at.ActiveColor, at.InactiveColor 
                                     FROM [Folder] f 
-                                    JOIN UserTag ut ON f.UserTagKey = ut.Key
-                                    JOIN ActiveTagProperties at ON f.ColorKey = at.Key
+                                    JOIN UserTag ut ON f.UserTagKey = ut.[Key]
+                                    JOIN ActiveTagProperties at ON f.ColorKey = at.[Key]
                                     WHERE ut.KeyField1 IS NULL AND ut.KeyField2 IS NULL AND ut.KeyField3 IS NULL
                                     AND f.[key] IN (" + string.Join(",", parameters.Select(p => p.Key)) + ")";
 
@@ -63,7 +63,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 // The ids are ints and are joined straight into the SQL, for example {3,7} gives
                 // "IN (3,7)". This matches ParentKey, so it returns the child groups of those ids,
                 // not the groups themselves.
-                string groupsQuery = $@"SELECT Key, ParentKey, UserTagKey, ActiveColor, InactiveColor 
+                string groupsQuery = $@"SELECT [Key], ParentKey, UserTagKey, ActiveColor, InactiveColor, Duration, DisplayName, TextData, DeleteWhenNotUsed, SkipColor
                                      FROM [Group] 
                                      WHERE ParentKey IN ({string.Join(",", groupIds)})";
 
@@ -99,9 +99,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
                 // Unlike the id overload, this matches the group's own Key against the given
                 // names.
-                string groupQuery = @"SELECT Key, ParentKey, UserTagKey, ActiveColor, InactiveColor 
+                string groupQuery = @"SELECT [Key], ParentKey, UserTagKey, ActiveColor, InactiveColor, Duration, DisplayName, TextData, DeleteWhenNotUsed, SkipColor
                                      FROM [Group] 
-                                     WHERE Key IN (" + string.Join(",", parameters.Select(p => p.Key)) + ")";
+                                     WHERE [Key] IN (" + string.Join(",", parameters.Select(p => p.Key)) + ")";
 
                 foreach (object[] values in connection.ExecuteReader(groupQuery, parameters))
                 {

@@ -189,13 +189,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                         // cancelled run ends with OperationCanceledException, and the catch block
                         // releases the reader and connection.
                         cancelToken.ThrowIfCancellationRequested();
-                        // The indexer throws KeyNotFoundException when a list id has no entry from
-                        // the groups query. The catch block then disposes everything and rethrows.
+                        // A list id with no entry from the groups query is a list with no groups.
                         current = new SourceGroupList(
                             row[0].ToInt(),
                             row[1].ToBool(),
                             row[2].ToIntNullable(),
-                            groupIds[row[0].ToInt()]);
+                            groupIds.GetValueOrDefault(row[0].ToInt(), Array.Empty<int>()));
                         // State 1 means one row has been yielded and the reader is still open. The
                         // next MoveNext resumes at case 1.
                         state = 1;

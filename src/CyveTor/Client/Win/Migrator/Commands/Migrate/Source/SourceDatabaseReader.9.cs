@@ -18,7 +18,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceTimelineShare> ReadTimelineShares(CancellationToken pCancellationToken = default)
         {
-            const string query = "SELECT TimelineShareID, TimelineID, IsPublic, AllowRenaming, Key FROM TimelineShare";
+            const string query = "SELECT TimelineShareID, TimelineID, IsPublic, AllowRenaming, [Key] FROM TimelineShare";
 
             // The check runs only when enumeration begins, not when the method is called, because
             // this is an iterator; a token cancelled later is seen only by the connection call.

@@ -84,7 +84,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		public IEnumerable<SourceFolder> GetFolders(int[] folderIds, CancellationToken cancellationToken)
 		{
 			const string query =
-				"select Id, IsGroup, Name, StorageGuid, ParentKey, ParentId, Color, IconStorageGuid, IconKey, GroupId, FolderKey, Tags, ParentFolderKey from Folders where Id in (";
+				"select Id, IsGroup, Name, StorageGuid, ParentKey, ParentId, Color, IconStorageGuid, IconKey, GroupId, FolderKey, Tags, ParentFolderKey, LinkedTimelineKey from Folders where Id in (";
 			var queryPlus = query + SourceFolder.SeparateWithCommas(folderIds.Select(x => "'" + x + "'")) + ")";
 
 			return GetFoldersInternal(queryPlus, null, cancellationToken);

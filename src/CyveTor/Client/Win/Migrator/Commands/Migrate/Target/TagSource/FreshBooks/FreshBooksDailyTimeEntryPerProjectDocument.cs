@@ -32,9 +32,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
 
         public static string CreateIndex(string projectId, DateTime date)
         {
-            // The date part is written with the current culture's default format, so the output
-            // depends on the machine's culture settings.
-            return $"{date.GetCurrentCultureDefaultStringFormat()}_{projectId}";
+            // The date part is written as Unix time, which GetDate parses back.
+            return $"{new DateTimeOffset(date).ToUnixTimeSeconds()}_{projectId}";
         }
 
         public static FreshBooksDailyTimeEntryPerProjectDocument CreateNew(string projectId, DateTime date)
