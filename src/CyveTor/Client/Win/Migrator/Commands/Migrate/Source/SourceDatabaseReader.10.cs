@@ -1,6 +1,0 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
-{
-    public partial class SourceDatabaseReader
-    {
-    }
-}
