@@ -22,9 +22,9 @@ internal partial class MigrationStartupService : IStartupService
     /// transaction. Returns null when the timeline has no activities; otherwise returns the updated
     /// change log and the entity keys collected while processing.
     /// </summary>
-    private async Task<Tuple<ChangeLog, EntityKeyItem[]>> migrateChangeLogAsync(
+    private async Task<Tuple<ChangeLog, EntityKeyItem[]>> MigrateChangeLogAsync(
         Timeline timeline, IDatabaseTransaction transaction, SourceTimeline sourceTimeline,
-        Dictionary<int, int> categoryIdsBySourceId, int activityCount, int totalActivityCount,
+        Dictionary<int, int> activityIdMap, int activityCount, int totalActivityCount,
         CancellationToken cancellationToken)
     {
         var context = new ChangeLogImportContext();
@@ -53,41 +53,41 @@ internal partial class MigrationStartupService : IStartupService
                 await targetCoreDatabase.GetChangeLogAsync(transaction, timeline.Id, cancellationToken).ConfigureAwait(false);
 
             context.SqlChangeLog = sqlChangeLog;
-            Dictionary<int, int> tagIdsBySourceId = new Dictionary<int, int>();
-            Dictionary<int, int> dateIdsBySourceId = new Dictionary<int, int>();
-            Dictionary<int, int> timeIdsBySourceId = new Dictionary<int, int>();
-            Dictionary<int, string> tagBySourceId = new Dictionary<int, string>();
+            Dictionary<int, int> folderIdMap = new Dictionary<int, int>();
+            Dictionary<int, int> groupIdMap = new Dictionary<int, int>();
+            Dictionary<int, int> groupListIdMap = new Dictionary<int, int>();
+            Dictionary<int, string> entityKeysById = new Dictionary<int, string>();
             context.PendingChanges = new ConcurrentQueue<Change>();
-            Dictionary<string, int> tagIdsByTagName = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            Dictionary<string, int> activityTypeIdsByName = new Dictionary<string, int>();
+            Dictionary<string, int> groupKeyMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, int> groupListKeyMap = new Dictionary<string, int>();
             context.ChangeCount = 0;
             context.ProcessedCount = 0;
             context.EntityKeys = new List<EntityKeyItem>();
             Action<Change> addChange = context.QueueChange;
 
-            var changeLogItems = migrateRecentChangeLog(sourceTimeline.ChangeLog, timeline.Key,
-                tagIdsBySourceId, dateIdsBySourceId, tagBySourceId, tagIdsByTagName, cancellationToken);
-            // Seeds are taken in queue order, so the first item gives the lower end of the
+            var changeLogItems = MigrateRecentChangeLog(sourceTimeline.ChangeLog, timeline.Key,
+                folderIdMap, groupIdMap, entityKeysById, groupKeyMap, cancellationToken);
+            // Sequences are taken in queue order, so the first item gives the lower end of the
             // sequence range and the last item the upper end.
-            RandomSequence minSeed = changeLogItems.FirstOrDefault()?.RandomSequence;
-            RandomSequence maxSeed = changeLogItems.LastOrDefault()?.RandomSequence;
-            int maxBrowserSourceActivityId = changeLogItems.Any()
+            RandomSequence minSequence = changeLogItems.FirstOrDefault()?.RandomSequence;
+            RandomSequence maxSequence = changeLogItems.LastOrDefault()?.RandomSequence;
+            int maxEntityId = changeLogItems.Any()
                 ? changeLogItems.Max(x => x.EntityId)
                 : 0;
 
             changeLogItems.Each(addChange);
 
-            // Older records are read after the recent ones, starting past the recent maximum seed
-            // and browser source id.
-            changeLogItems = migrateOldChangeLog(sourceTimeline.ChangeLog, sourceTimeline.Id,
-                tagIdsBySourceId, maxSeed, maxBrowserSourceActivityId, cancellationToken);
-            // Keep the earliest seed already found; only fill it in if the recent log was empty.
-            minSeed = minSeed ?? changeLogItems.FirstOrDefault()?.RandomSequence;
+            // Older records are read after the recent ones, starting past the recent maximum sequence
+            // and entity id.
+            changeLogItems = MigrateOldChangeLog(sourceTimeline.ChangeLog, sourceTimeline.Id,
+                folderIdMap, maxSequence, maxEntityId, cancellationToken);
+            // Keep the earliest sequence already found; only fill it in if the recent log was empty.
+            minSequence = minSequence ?? changeLogItems.FirstOrDefault()?.RandomSequence;
             // An empty older log must not clear the maximum found in the recent log.
-            maxSeed = changeLogItems.LastOrDefault()?.RandomSequence ?? maxSeed;
-            maxBrowserSourceActivityId = changeLogItems.Any()
+            maxSequence = changeLogItems.LastOrDefault()?.RandomSequence ?? maxSequence;
+            maxEntityId = changeLogItems.Any()
                 ? changeLogItems.Max(x => x.EntityId)
-                : maxBrowserSourceActivityId;
+                : maxEntityId;
 
             changeLogItems.Each(addChange);
 
@@ -108,17 +108,17 @@ internal partial class MigrationStartupService : IStartupService
 
                         using (Log($"Migrating batch"))
                         {
-                            var activityChangeLogItems = migrateActivitiesToChangeLog(sourceTimeline.ChangeLog,
-                                timeline.Key, sourceActivities, tagIdsBySourceId, dateIdsBySourceId,
-                                timeIdsBySourceId, tagBySourceId, tagIdsByTagName,
-                                activityTypeIdsByName, categoryIdsBySourceId, maxSeed, maxBrowserSourceActivityId,
+                            var activityChangeLogItems = MigrateActivitiesToChangeLog(sourceTimeline.ChangeLog,
+                                timeline.Key, sourceActivities, folderIdMap, groupIdMap,
+                                groupListIdMap, entityKeysById, groupKeyMap,
+                                groupListKeyMap, activityIdMap, maxSequence, maxEntityId,
                                 cancellationToken);
 
                             // A batch is assumed to yield at least one item, because First, Last
                             // and Max throw on an empty sequence.
-                            minSeed = minSeed ?? activityChangeLogItems.First().RandomSequence;
-                            maxSeed = activityChangeLogItems.Last().RandomSequence;
-                            maxBrowserSourceActivityId = activityChangeLogItems.Max(x =>
+                            minSequence = minSequence ?? activityChangeLogItems.First().RandomSequence;
+                            maxSequence = activityChangeLogItems.Last().RandomSequence;
+                            maxEntityId = activityChangeLogItems.Max(x =>
                                 x.EntityId);
 
                             activityChangeLogItems.Each(addChange);
@@ -160,7 +160,7 @@ internal partial class MigrationStartupService : IStartupService
             {
                 // Writes whatever is still queued after the last batch, and the returned total
                 // replaces the running change count.
-                Tuple<int, int> written = await writeChangesAsync(transaction, context.PendingChanges,
+                Tuple<int, int> written = await WriteChangesAsync(transaction, context.PendingChanges,
                         context.ChangeCount, context.SqlChangeLog.Table, context.SqlChangeLog.ChangeLog.Name, true,
                         cancellationToken)
                     .ConfigureAwait(false);
@@ -169,13 +169,13 @@ internal partial class MigrationStartupService : IStartupService
 
             context.ProgressCallback(activityCount);
 
-            // A null minimum seed means no items were produced, so the sequence range is left
+            // A null minimum sequence means no items were produced, so the sequence range is left
             // unstamped.
-            if (minSeed != null)
+            if (minSequence != null)
             {
                 SqlChangeLog stampedChangeLog = new SqlChangeLog(
-                    context.SqlChangeLog.ChangeLog.WithSequenceRange(minSeed, maxSeed, null)
-                        .WithLastSourceActivityId(maxBrowserSourceActivityId),
+                    context.SqlChangeLog.ChangeLog.WithSequenceRange(minSequence, maxSequence, null)
+                        .WithLastSourceActivityId(maxEntityId),
                     context.SqlChangeLog.Table);
 
                 sqlChangeLog = await targetCoreDatabase

@@ -15,19 +15,19 @@ partial class MigrationStartupService : IStartupService
 {
     /// <summary>
     /// Counts the activities a source timeline has in the source database; Owner and Token must
-    /// both be set before Matches is called.
+    /// both be set before CountActivities is called.
     /// </summary>
-    class TimelineFilter
+    class ActivityCounter
     {
         public MigrationStartupService Owner;
 
         public CancellationToken Token;
 
-        public TimelineFilter()
+        public ActivityCounter()
         {
         }
 
-        internal int Matches(SourceTimeline timeline)
+        internal int CountActivities(SourceTimeline timeline)
         {
             // Returns a count, not a yes/no, so callers can filter on it or rank by it. The token
             // lets a long count be cancelled.
@@ -139,19 +139,19 @@ partial class MigrationStartupService : IStartupService
 
         internal int GroupKey(SourceGroup group) => group.Id;
 
-        internal bool HasGroupId(SourceGroup group)
+        internal bool HasFolderId(SourceGroup group)
         {
-            int? groupId = group.FolderId;
-            // Guard for GroupIdValue: reading Value on an empty nullable throws
+            int? folderId = group.FolderId;
+            // Guard for FolderIdValue: reading Value on an empty nullable throws
             // InvalidOperationException, so filter with this first.
-            return groupId.HasValue;
+            return folderId.HasValue;
         }
 
-        internal int GroupIdValue(SourceGroup group)
+        internal int FolderIdValue(SourceGroup group)
         {
-            int? groupId = group.FolderId;
-            // Throws when GroupId has no value; call only on groups that passed HasGroupId.
-            return groupId.Value;
+            int? folderId = group.FolderId;
+            // Throws when FolderId has no value; call only on groups that passed HasFolderId.
+            return folderId.Value;
         }
 
         internal int FolderKeyAlt(SourceFolder folder) => folder.Id;

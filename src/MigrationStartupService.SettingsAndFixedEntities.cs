@@ -55,7 +55,7 @@ internal partial class MigrationStartupService : IStartupService
 		settings = settings.SetValue( "SettingsDto", clearedSettings );
 	}
 
-	private async Task MigrateAsync2( MigrationInfo migration, CancellationToken cancellationToken )
+	private async Task MigrateChangesAsync( MigrationInfo migration, CancellationToken cancellationToken )
 	{
 		using var mt = MeasureTime.Start( "Migrate timelines" );
 
@@ -64,7 +64,7 @@ internal partial class MigrationStartupService : IStartupService
 		await Task.Run( async () => await MigrateChangesInternal( migration, cancellationToken ) );
 	}
 
-	private Change[] ReadChangeLogs( string changeLogName, ChangeLogSchema filesChangeLogSchema, Dictionary<int, int> changeLogKeysMap, Dictionary<int, int> changeLogIdsMap, Dictionary<int, string> idHashMap, Dictionary<string, int> hashIdMap, CancellationToken cancellationToken )
+	private Change[] ReadChangeLogs( string changeLogName, ChangeLogSchema filesChangeLogSchema, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, string> entityKeysById, Dictionary<string, int> groupKeyMap, CancellationToken cancellationToken )
 	{
 		using var mt = MeasureTime.Start( "Read files" );
 		if( changeLogName.Equals( ChangeLogSchemas.Document.ChangeLogName ) )
@@ -115,7 +115,7 @@ internal partial class MigrationStartupService : IStartupService
 			foreach( var folderKeysFolder in folderKeys.folderKeysHashes.Select( item => folderKeysFolders.folderKeysFolders.Values.First( folder => folder.Key == item
 																									 ) ) )
 			{
-				TryMigrateFolder( changeLogName, folderKeysFolder.Id, changeLogKeysMap,
+				TryMigrateFolder( changeLogName, folderKeysFolder.Id, folderIdMap,
 							folderKeysFolders.folderKeysFolders, changes, ref randomSequence,
 							ref randomDocumentIndex );
 			}
@@ -127,7 +127,7 @@ internal partial class MigrationStartupService : IStartupService
 		{
 			var groupKeys = new
 							{
-								groupeKeysHash = new[]
+								groupKeysHashes = new[]
 												 {
 													 ComputerUsageKeys.GetKeyHashFromKey(
 														   ComputerUsageKeys.Active ),
@@ -139,7 +139,7 @@ internal partial class MigrationStartupService : IStartupService
 														   ComputerUsageKeys.PowerOff ),
 												 }
 							};
-			var sourceGroups = sourceDatabaseReader.GetGroups( groupKeys.groupeKeysHash, cancellationToken );
+			var sourceGroups = sourceDatabaseReader.GetGroups( groupKeys.groupKeysHashes, cancellationToken );
 			var idGroupKeysMap = new
 								  {
 									  idGroupKeysMap =
@@ -147,7 +147,7 @@ internal partial class MigrationStartupService : IStartupService
 								  };
 			// All four computer-usage groups are required; if any is missing the whole migration
 			// stops with an error that lists them.
-			var nonExistingGroups = groupKeys.groupeKeysHash.Where(
+			var nonExistingGroups = groupKeys.groupKeysHashes.Where(
 									item => idGroupKeysMap.idGroupKeysMap.Values.All( group => group.Key != item ) ).Select(
 										ComputerUsageKeys.GetDisplayKeyFromKeyHash ).ToArray();
 
@@ -161,11 +161,11 @@ internal partial class MigrationStartupService : IStartupService
 			RandomSequence randomSequence = null;
 			var randomDocumentIndex = 0;
 
-			// Only folders that groups point to and that are not yet in changeLogKeysMap are
+			// Only folders that groups point to and that are not yet in folderIdMap are
 			// loaded; groups with no folder are skipped here.
 			var folderIds = idGroupKeysMap.idGroupKeysMap.Values.Where(
 									item => item.FolderId.HasValue ).Select( item => item.FolderId.Value
-									 ).Distinct().Where( item => !changeLogKeysMap.ContainsKey( item ) ).ToArray();
+									 ).Distinct().Where( item => !folderIdMap.ContainsKey( item ) ).ToArray();
 
 			var folderIdFolderMap = new
 										 {
@@ -176,22 +176,21 @@ internal partial class MigrationStartupService : IStartupService
 			// empty.
 			if( folderIds.Any() )
 			{
-				var rFolderIds = folderIds;
 				folderIdFolderMap.folderIdFolderMap.AddRange(
 													   sourceDatabaseReader.GetFolders(
-															 rFolderIds, cancellationToken ).ToDictionary(
+															 folderIds, cancellationToken ).ToDictionary(
 															 item => item.Id ) );
 			}
 
 			// Groups are migrated in the fixed order active, away, session locked, power off,
 			// whatever order the source returned them in.
-			foreach( var sourceGroup in groupKeys.groupeKeysHash.Select( item => idGroupKeysMap.
+			foreach( var sourceGroup in groupKeys.groupKeysHashes.Select( item => idGroupKeysMap.
 																					 idGroupKeysMap.Values.First( group => group.Key == item )
 					) )
 			{
-				TryMigrateGroup( changeLogName, filesChangeLogSchema, sourceGroup.Id, changeLogKeysMap,
-							changeLogIdsMap, idHashMap, idGroupKeysMap.idGroupKeysMap, folderIdFolderMap.folderIdFolderMap, changes,
-							hashIdMap, ref randomSequence, ref randomDocumentIndex );
+				TryMigrateGroup( changeLogName, filesChangeLogSchema, sourceGroup.Id, folderIdMap,
+							groupIdMap, entityKeysById, idGroupKeysMap.idGroupKeysMap, folderIdFolderMap.folderIdFolderMap, changes,
+							groupKeyMap, ref randomSequence, ref randomDocumentIndex );
 			}
 			return changes.ToArray();
 		}
@@ -200,22 +199,22 @@ internal partial class MigrationStartupService : IStartupService
 		return new Change[ 0 ];
 	}
 
-	private Change[] ReadFolderChanges( string changeLogsName, int changeLog, Dictionary<int, int> changeLogKeysMap, RandomSequence randomSequence, int randomDocumentIdex, CancellationToken cancellationToken )
+	private Change[] ReadFolderChanges( string changeLogName, int sourceTimelineId, Dictionary<int, int> folderIdMap, RandomSequence randomSequence, int randomDocumentIndex, CancellationToken cancellationToken )
 	{
 		var folders = new
 					  {
-						  changeLogKeysMap
+						  folderIdMap
 					  };
 		using var mt = MeasureTime.Start( "Read files" );
 		{
-			var sourceFolders = sourceDatabaseReader.GetFolders( changeLog, cancellationToken ).ToArray();
+			var sourceFolders = sourceDatabaseReader.GetFolders( sourceTimelineId, cancellationToken ).ToArray();
 			var folderKeys = new
 							 {
-								 folderIds = sourceFolders.Select( item => item.Id ).Distinct().Where( item => !folders.changeLogKeysMap.ContainsKey( item ) ).ToArray(),
+								 folderIds = sourceFolders.Select( item => item.Id ).Distinct().Where( item => !folders.folderIdMap.ContainsKey( item ) ).ToArray(),
 							 };
 
 			// Returns nothing when every folder in this change log is already known in
-			// changeLogKeysMap.
+			// folderIdMap.
 			if( folderKeys.folderIds.Any() == false )
 				return new Change[ 0 ];
 
@@ -224,11 +223,11 @@ internal partial class MigrationStartupService : IStartupService
 			foreach( var sourceFolder in sourceFolders )
 			{
 				// Every folder read is passed in, but the lookup holds only the folders not yet in
-				// changeLogKeysMap. The ref arguments change only this method's copies, so the
+				// folderIdMap. The ref arguments change only this method's copies, so the
 				// caller's sequence and index stay the same.
-				TryMigrateFolder( changeLogsName, sourceFolder.Id, folders.changeLogKeysMap,
+				TryMigrateFolder( changeLogName, sourceFolder.Id, folders.folderIdMap,
 							sourceFolders.Where( item => folderKeys.folderIds.Contains( item.Id ) ).ToDictionary( item => item.Id ),
-							changes, ref randomSequence, ref randomDocumentIdex );
+							changes, ref randomSequence, ref randomDocumentIndex );
 			}
 
 			return changes.ToArray();

@@ -63,36 +63,36 @@ internal partial class MigrationStartupService : IStartupService
             return change.EntityType == EntityTypes.Activity;
         }
 
-        internal bool HasActivityStartId(SourceActivity activity)
+        internal bool HasGroupListId(SourceActivity activity)
         {
-            int? startId = activity.SourceGroupListId;
-            return startId.HasValue;
+            int? groupListId = activity.SourceGroupListId;
+            return groupListId.HasValue;
         }
 
         /// <summary>
-        /// Reading Value throws InvalidOperationException when the activity has no start id, so
-        /// call HasActivityStartId first.
+        /// Reading Value throws InvalidOperationException when the activity has no group list id, so
+        /// call HasGroupListId first.
         /// </summary>
-        internal int GetActivityStartId(SourceActivity activity)
+        internal int GetGroupListId(SourceActivity activity)
         {
-            int? startId = activity.SourceGroupListId;
-            return startId.Value;
+            int? groupListId = activity.SourceGroupListId;
+            return groupListId.Value;
         }
 
-        internal bool HasActivityEndId(SourceActivity activity)
+        internal bool HasGroupId(SourceActivity activity)
         {
-            int? endId = activity.SourceGroupId;
-            return endId.HasValue;
+            int? groupId = activity.SourceGroupId;
+            return groupId.HasValue;
         }
 
         /// <summary>
-        /// Reading Value throws InvalidOperationException when the activity has no end id, so call
-        /// HasActivityEndId first.
+        /// Reading Value throws InvalidOperationException when the activity has no group id, so call
+        /// HasGroupId first.
         /// </summary>
-        internal int GetActivityEndId(SourceActivity activity)
+        internal int GetGroupId(SourceActivity activity)
         {
-            int? endId = activity.SourceGroupId;
-            return endId.Value;
+            int? groupId = activity.SourceGroupId;
+            return groupId.Value;
         }
 
         internal IEnumerable<int> GetGroupIds(SourceGroupList groups)
@@ -100,20 +100,20 @@ internal partial class MigrationStartupService : IStartupService
             return groups.GroupIds;
         }
 
-        internal bool HasGroupId2(SourceGroup group)
+        internal bool GroupHasFolderId(SourceGroup group)
         {
-            int? groupId = group.FolderId;
-            return groupId.HasValue;
+            int? folderId = group.FolderId;
+            return folderId.HasValue;
         }
 
         /// <summary>
-        /// Reading Value throws InvalidOperationException when the group has no id, so call
-        /// HasGroupId2 first.
+        /// Reading Value throws InvalidOperationException when the group has no folder id, so call
+        /// GroupHasFolderId first.
         /// </summary>
-        internal int GetGroupId(SourceGroup group)
+        internal int GetGroupFolderId(SourceGroup group)
         {
-            int? groupId = group.FolderId;
-            return groupId.Value;
+            int? folderId = group.FolderId;
+            return folderId.Value;
         }
 
         /// <summary>
@@ -150,9 +150,9 @@ internal partial class MigrationStartupService : IStartupService
 
         public CancellationToken CancelToken;
 
-        private TimelineFilter TimelineReader;
+        private ActivityCounter ActivityCounter;
 
-        private ChangeLogMatcher ChangeReader;
+        private ChangeLogMatcher ChangeLogMatcher;
 
         public MigrationInfo MigrationInfo;
 
@@ -260,7 +260,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             using (LogScope.Begin(StringTable.dao(36857), null))
             {
-                var result = await Service.writeChangesAsync(Transaction, PendingChanges, ChangeCount,
+                var result = await Service.WriteChangesAsync(Transaction, PendingChanges, ChangeCount,
                         SqlChangeLog.Table, SqlChangeLog.ChangeLog.Name,
                         false, CancelToken)
                     .ConfigureAwait(false);
@@ -296,7 +296,7 @@ internal partial class MigrationStartupService : IStartupService
 
         public int ItemCount;
 
-        public Dictionary<int, int> EntityIdMap;
+        public Dictionary<int, int> ActivityIdMap;
 
         private ChangeLogImportContext Context;
 
@@ -304,25 +304,25 @@ internal partial class MigrationStartupService : IStartupService
 
         private IDisposable Subscription;
 
-        private Dictionary<int, int> IdMapA;
+        private Dictionary<int, int> FolderIdMap;
 
-        private Dictionary<int, int> IdMapB;
+        private Dictionary<int, int> GroupIdMap;
 
-        private Dictionary<int, int> IdMapC;
+        private Dictionary<int, int> GroupListIdMap;
 
-        private Dictionary<int, string> NameMap;
+        private Dictionary<int, string> EntityKeysById;
 
-        private Dictionary<string, int> KeyMapA;
+        private Dictionary<string, int> GroupKeyMap;
 
-        private Dictionary<string, int> KeyMapB;
+        private Dictionary<string, int> GroupListKeyMap;
 
         private Action<Change> ChangeCallback;
 
-        private RandomSequence RandomSequenceA;
+        private RandomSequence MinSequence;
 
-        private RandomSequence RandomSequenceB;
+        private RandomSequence MaxSequence;
 
-        private int Counter;
+        private int MaxEntityId;
 
         private IDisposable Lock;
 

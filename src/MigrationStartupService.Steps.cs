@@ -64,28 +64,28 @@ internal partial class MigrationStartupService : IStartupService
 
 			// Each of the four values is optional: a null from the source skips only its own save,
 			// and the other three still run.
-			LastActiveTagController l = sourceDatabaseReader.ReadLastActiveTagController(cancellationToken);
-			if (l != null)
+			LastActiveTagController lastActiveTagController = sourceDatabaseReader.ReadLastActiveTagController(cancellationToken);
+			if (lastActiveTagController != null)
 			{
-				await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(l, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(lastActiveTagController, cancellationToken).ConfigureAwait(false);
 			}
 
-			LastStopwatchTag l2 = sourceDatabaseReader.ReadLastStopwatchTag(cancellationToken);
-			if (l2 != null)
+			LastStopwatchTag lastStopwatchTag = sourceDatabaseReader.ReadLastStopwatchTag(cancellationToken);
+			if (lastStopwatchTag != null)
 			{
-				await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(l2, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(lastStopwatchTag, cancellationToken).ConfigureAwait(false);
 			}
 
-			LastTimerDurations l3 = sourceDatabaseReader.ReadLastTimerDurations(cancellationToken);
-			if (l3 != null)
+			LastTimerDurations lastTimerDurations = sourceDatabaseReader.ReadLastTimerDurations(cancellationToken);
+			if (lastTimerDurations != null)
 			{
-				await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(l3, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(lastTimerDurations, cancellationToken).ConfigureAwait(false);
 			}
 
-			LastPomodoroTag l4 = sourceDatabaseReader.ReadLastPomodoroTag(cancellationToken);
-			if (l4 != null)
+			LastPomodoroTag lastPomodoroTag = sourceDatabaseReader.ReadLastPomodoroTag(cancellationToken);
+			if (lastPomodoroTag != null)
 			{
-				await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(l4, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(lastPomodoroTag, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}

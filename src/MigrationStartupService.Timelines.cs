@@ -91,15 +91,15 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (Log("Import change logs"))
         {
-            var timelineFilter = new TimelineFilter { Owner = this, Token = cancellationToken };
-            var activityCounts = migratedTimelines.Select(x => timelineFilter.Matches(x.Item1)).ToArray();
+            var activityCounter = new ActivityCounter { Owner = this, Token = cancellationToken };
+            var activityCounts = migratedTimelines.Select(x => activityCounter.CountActivities(x.Item1)).ToArray();
             var activityIdMap = new Dictionary<int, int>();
 
             for (var i = 0; i < migratedTimelines.Length; i++)
             {
                 using (var transaction = await TargetDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
                 {
-                    var changeLog = await migrateChangeLogAsync(migratedTimelines[i].Item2, transaction, migratedTimelines[i].Item1,
+                    var changeLog = await MigrateChangeLogAsync(migratedTimelines[i].Item2, transaction, migratedTimelines[i].Item1,
                         activityIdMap, activityCounts[i], activityCounts.Sum(), cancellationToken).ConfigureAwait(false);
                     if (changeLog != null)
                     {
@@ -125,7 +125,7 @@ internal partial class MigrationStartupService : IStartupService
     /// The fixed entities of a documents or computer-usage change log: its document folders or its
     /// computer-usage groups.
     /// </summary>
-    private Change[] migrateRecentChangeLog(string changeLog, TimelineKey timelineKey, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap,
+    private Change[] MigrateRecentChangeLog(string changeLog, TimelineKey timelineKey, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap,
         Dictionary<int, string> entityKeysById, Dictionary<string, int> groupKeyMap, CancellationToken cancellationToken)
     {
         return ReadChangeLogs(changeLog, GetSchema(changeLog, timelineKey), folderIdMap, groupIdMap, entityKeysById, groupKeyMap, cancellationToken);
@@ -134,13 +134,13 @@ internal partial class MigrationStartupService : IStartupService
     /// <summary>
     /// The folders of the source timeline, numbered on from the changes already made.
     /// </summary>
-    private Change[] migrateOldChangeLog(string changeLog, int sourceTimelineId, Dictionary<int, int> folderIdMap, RandomSequence lastSequence, int lastEntityId,
+    private Change[] MigrateOldChangeLog(string changeLog, int sourceTimelineId, Dictionary<int, int> folderIdMap, RandomSequence lastSequence, int lastEntityId,
         CancellationToken cancellationToken)
     {
         return ReadFolderChanges(changeLog, sourceTimelineId, folderIdMap, lastSequence, lastEntityId, cancellationToken);
     }
 
-    private Change[] migrateActivitiesToChangeLog(string changeLog, TimelineKey timelineKey, SourceActivity[] sourceActivities, Dictionary<int, int> folderIdMap,
+    private Change[] MigrateActivitiesToChangeLog(string changeLog, TimelineKey timelineKey, SourceActivity[] sourceActivities, Dictionary<int, int> folderIdMap,
         Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, string> entityKeysById, Dictionary<string, int> groupKeyMap,
         Dictionary<string, int> groupListKeyMap, Dictionary<int, int> activityIdMap, RandomSequence lastSequence, int lastEntityId, CancellationToken cancellationToken)
     {
@@ -154,10 +154,10 @@ internal partial class MigrationStartupService : IStartupService
             ?? new ChangeLogSchema(changeLog, changeLog, timelineKey.TimelineType.Key);
     }
 
-    private Task<Tuple<int, int>> writeChangesAsync(IDatabaseTransaction transaction, ConcurrentQueue<Change> changes, int changeCount, string table,
+    private Task<Tuple<int, int>> WriteChangesAsync(IDatabaseTransaction transaction, ConcurrentQueue<Change> changes, int changeCount, string table,
         string changeLogName, bool isQueueFilled, CancellationToken cancellationToken)
     {
-        return MigrateTimeline(changes, changeCount, changeBatchSize, isQueueFilled, transaction, table, cancellationToken);
+        return WriteChangeBatchesAsync(changes, changeCount, changeBatchSize, isQueueFilled, transaction, table, cancellationToken);
     }
 
     private static bool TryMigrateGroup(

@@ -22,8 +22,8 @@ internal partial class MigrationStartupService : IStartupService
   /// Drains the queue into batches, serializes them in parallel and writes them in queue order.
   /// Returns the updated node counter and how many changes without an item were written.
   /// </summary>
-  public async Task<System.Tuple<int, int>> MigrateTimeline(ConcurrentQueue<Change> timelineChangesQueue, int alreadyAddedNodes, int batchSize, bool isTimelineQueueFilled,
-    IDatabaseTransaction transaction, string databasePath, CancellationToken ct)
+  public async Task<System.Tuple<int, int>> WriteChangeBatchesAsync(ConcurrentQueue<Change> timelineChangesQueue, int alreadyAddedNodes, int batchSize, bool isTimelineQueueFilled,
+    IDatabaseTransaction transaction, string changeLogKey, CancellationToken ct)
   {
     int skippedNodes = 0;
 
@@ -39,7 +39,7 @@ internal partial class MigrationStartupService : IStartupService
 
     // The index is captured before AsParallel so the OrderBy can restore the dequeue order after
     // parallel serialization.
-    var idatabaselist = changesForTargetDatabase.Select((s, index) => new
+    var serializedBatches = changesForTargetDatabase.Select((s, index) => new
     {
       index,
       newRange = s
@@ -50,14 +50,14 @@ internal partial class MigrationStartupService : IStartupService
       byteList = ChangeSerializer.Serialize(s.newRange)
     }).OrderBy(s => s.index).ToArray();
 
-    foreach (var database in idatabaselist)
+    foreach (var batch in serializedBatches)
     {
       // The counter is pre-incremented, so each batch gets the next number after the ones already
       // written.
-      await this.targetCoreDatabase.UpdateRangeAsync(transaction, databasePath, ++alreadyAddedNodes, database.byteList, ct).ConfigureAwait(false);
+      await this.targetCoreDatabase.UpdateRangeAsync(transaction, changeLogKey, ++alreadyAddedNodes, batch.byteList, ct).ConfigureAwait(false);
       // Records the last change id of the batch against the same counter value used for the range.
-      await this.targetCoreDatabase.UpdateLastChangeAsync(transaction, databasePath, database.newRange.Last().Id.ToString(), alreadyAddedNodes, ct).ConfigureAwait(false);
-      skippedNodes += database.newRange.Count(w => w.Item == null);
+      await this.targetCoreDatabase.UpdateLastChangeAsync(transaction, changeLogKey, batch.newRange.Last().Id.ToString(), alreadyAddedNodes, ct).ConfigureAwait(false);
+      skippedNodes += batch.newRange.Count(w => w.Item == null);
     }
     return System.Tuple.Create(alreadyAddedNodes, skippedNodes);
   }
