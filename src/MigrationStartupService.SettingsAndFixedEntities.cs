@@ -37,7 +37,7 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using var mt = MeasureTime.Start( "Migrate settings" );
 
-		var result = sourceDatabaseReader.ReadSettingsServerDtos( startupContext, migration, cancellationToken );
+		var result = sourceDatabaseReader.ReadSettingsServerDtos( migrationService, migration, cancellationToken );
 		var lastAutoTagsUpdate = result.Item1;
 		var settingsServerDtos = result.Item2;
 		if( settingsServerDtos.Any() == false )

@@ -270,7 +270,7 @@ internal partial class MigrationStartupService : IStartupService
 
 internal partial class MigrationStartupService
 {
-    // The decompiler's state machines of the timeline migration; the plain async methods above run it.
+    // The state machines of the timeline migration are not run; the plain async methods above do the work.
     private partial struct MigrateTimelinesStateMachine
     {
         void System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext()

@@ -38,7 +38,7 @@ internal partial class MigrationStartupService : IStartupService
     private readonly SettingsDatabase settingsDatabase;
     private readonly TagSourceInstanceDatabase tagSourceInstanceDatabase;
     private readonly TagCombinationListDatabase tagCombinationListDatabase;
-    private readonly IMigrationService startupContext;
+    private readonly IMigrationService migrationService;
     private readonly SourceDatabaseReader sourceDatabaseReader;
     /// <summary>
     /// Progress value treated as complete, leaving room below 100 for work after the data copy.
@@ -62,7 +62,7 @@ internal partial class MigrationStartupService : IStartupService
         SettingsDatabase settingsDatabase,
         TagSourceInstanceDatabase tagSourceInstanceDatabase,
         TagCombinationListDatabase tagCombinationListDatabase,
-        IMigrationService startupContext)
+        IMigrationService migrationService)
     {
         this.targetCoreDatabase = targetCoreDatabase;
         this.deviceInfoReader = deviceInfoReader;
@@ -82,7 +82,7 @@ internal partial class MigrationStartupService : IStartupService
         this.settingsDatabase = settingsDatabase;
         this.tagSourceInstanceDatabase = tagSourceInstanceDatabase;
         this.tagCombinationListDatabase = tagCombinationListDatabase;
-        this.startupContext = startupContext;
+        this.migrationService = migrationService;
 
         // The source reader is built once per service from the configuration and shared by every
         // apply step.
