@@ -47,9 +47,8 @@ internal class Program
 		}
 		if (_requestCancel)
 		{
-			Func<TimeSpan> getElapsed = () => Stopwatch.Elapsed;
-			Console.WriteLine("Elapsed: {0}", getElapsed());
-			Console.WriteLine("Migration not successful! Please contact support ...", result);
+			Console.WriteLine("Elapsed: {0}", Stopwatch.Elapsed);
+			Console.WriteLine("Migration not successful! Please contact support ...");
 			Console.ReadLine();
 		}
 		return result;
@@ -59,14 +58,14 @@ internal class Program
 	{
 		CommandLineParserResult commandLine = CommandLineParserResult.Parse(args);
 		MigratorSettingsSourceSource settingsSource = new MigratorSettingsSourceSource(commandLine.Settings);
-		ApplicationController program = new ApplicationConfigurator()
+		ApplicationController applicationController = new ApplicationConfigurator()
 			.WithAssembly(typeof(Program).Assembly)
 			.WithAssembly(typeof(StartupServiceController).Assembly)
 			.WithInstance(commandLine)
 			.WithInstance(settingsSource, typeof(MemorySettingsSource), typeof(IDynamicSettingsSourceUpdater))
 			.Configure()
 			.Resolve<ApplicationController>();
-		return await program.RunAsync(cancellationToken).ConfigureAwait(false);
+		return await applicationController.RunAsync(cancellationToken).ConfigureAwait(false);
 	}
 
 	private static Assembly OnAssemblyResolve(object _, ResolveEventArgs args)
@@ -94,9 +93,9 @@ internal class Program
 	{
 		// This relative path resolves against the current working directory, not the executable's
 		// folder.
-		string text = Path.Combine("..", "plugins");
-		string text2 = "Finkit.ManicTime.Shared.Win.dll";
-		FileInfo file = new FileInfo(Path.Combine(text, text2));
+		string pluginsDirectory = Path.Combine("..", "plugins");
+		string assemblyFileName = "Finkit.ManicTime.Shared.Win.dll";
+		FileInfo file = new FileInfo(Path.Combine(pluginsDirectory, assemblyFileName));
 		if (!file.Exists)
 		{
 			throw new InvalidOperationException("Failed to find assembly " + file.FullName);

@@ -96,35 +96,33 @@ internal static class StatisticsMigrator
                         .Where(x => x.StatisticsId == globalStatistic.Id)
                         .ToArray();
 
-                    // Despite the name, this holds group ids (GroupId), which are passed to
-                    // ReadGroups below; the folder ids are collected in rawGroupIdentifiers.
-                    var folderIds = groupedGroups
+                    var groupIds = groupedGroups
                         .Where(x => x.GroupId != null)
                         .Select(x => x.GroupId.Value)
                         .ToArray();
 
-                    var rawGroupIdentifiers = groupedGroups
+                    var groupedFolderIds = groupedGroups
                         .Where(x => x.FolderId != null)
                         .Select(x => x.FolderId.Value)
                         .ToArray();
 
-                    var groupTags = folderIds.Any() ? reader.GetGroups(folderIds, cancellationToken).ToArray() : new SourceGroup[0];
+                    var groupTags = groupIds.Any() ? reader.GetGroups(groupIds, cancellationToken).ToArray() : new SourceGroup[0];
 
-                    var groupTagIdentifiers = groupTags
+                    var groupFolderIds = groupTags
                         .Where(x => x.FolderId != null)
                         .Select(x => x.FolderId.Value)
                         .ToArray();
 
                     Dictionary<Int32, String> groupNameById;
 
-                    // Skipping ReadFolders when both id lists are empty avoids a query with an
+                    // Skipping GetFolders when both id lists are empty avoids a query with an
                     // empty id set; the empty map then yields null names.
-                    if (groupTagIdentifiers.Any() || rawGroupIdentifiers.Any())
+                    if (groupFolderIds.Any() || groupedFolderIds.Any())
                     {
                         // A group's own folder and a directly grouped folder can share an id, so
                         // the union is de-duplicated; ToDictionary below would throw on a repeated
                         // key.
-                        var identifiers = Enumerable.Union(groupTagIdentifiers, rawGroupIdentifiers)
+                        var identifiers = Enumerable.Union(groupFolderIds, groupedFolderIds)
                             .Distinct()
                             .ToArray();
 
@@ -147,9 +145,9 @@ internal static class StatisticsMigrator
                                 x.FolderId.HasValue ? groupNameById.GetValueOrDefault(x.FolderId.Value) : null)))
                         .ToArray();
 
-                    // Folders whose id was not returned by ReadFolders produce null entries here,
+                    // Folders whose id was not returned by GetFolders produce null entries here,
                     // keeping the list the same length and order as the source rows.
-                    var folderNames = rawGroupIdentifiers
+                    var folderNames = groupedFolderIds
                         .Select(x => groupNameById.GetValueOrDefault(x))
                         .ToArray();
 
@@ -196,13 +194,13 @@ internal static class StatisticsMigrator
                     globalStatistic.StatisticsType,
                     null,
                     globalStatistic.Configuration,
-                    (Int32?)null,
-                    (Int32?)null,
                     null,
                     null,
                     null,
                     null,
-                    (Boolean?)null));
+                    null,
+                    null,
+                    null));
             }
 
             // Id 0 leaves the target id unassigned, and the creation time is the moment of
@@ -213,7 +211,7 @@ internal static class StatisticsMigrator
                 statisticsGroup.GroupType,
                 statisticsGroup.IntervalType,
                 statisticsGroup.Day,
-                new Int32?(statisticsGroup.SignificantDayOffset),
+                statisticsGroup.SignificantDayOffset,
                 null,
                 DateTime.UtcNow,
                 statisticsDtos));

@@ -52,9 +52,7 @@ namespace CyveTor.Client.Win.Migrator
 
                 // Exit code 0 only when the services report Stopped; any other start result maps
                 // to 1.
-                var result = startupServicesStartResult == StartupServiceStartResult.Stopped ? 0 : 1;
-
-                return result;
+                return startupServicesStartResult == StartupServiceStartResult.Stopped ? 0 : 1;
             }
             finally
             {

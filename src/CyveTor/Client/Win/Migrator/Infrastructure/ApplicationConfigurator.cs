@@ -13,7 +13,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
         private readonly List<Assembly> _assemblies = new List<Assembly>();
         private readonly Dictionary<object, List<Type>> _instances = new Dictionary<object, List<Type>>();
 
-        private bool _inSeparateThread;
+        private bool _isConfigured;
 
         public ApplicationConfigurator WithAssembly(Assembly assembly)
         {
@@ -65,7 +65,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
         {
             // Configure may run once per configurator; the flag is set before registration, so a
             // second call throws even if the first one failed.
-            if (_inSeparateThread)
+            if (_isConfigured)
             {
                 throw new InvalidOperationException("The application can only be configured once.");
             }
@@ -75,7 +75,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
 
             containerBuilder = new ContainerBuilder();
 
-            _inSeparateThread = true;
+            _isConfigured = true;
 
             containerBuilder.RegisterType<SqliteDatabaseProvider>().AsSelf().As<ISqliteDatabaseProvider>();
 

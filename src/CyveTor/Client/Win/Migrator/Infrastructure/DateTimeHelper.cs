@@ -10,7 +10,7 @@ public static class DateTimeHelper {
 	/// F digits drop trailing zeros of the fraction and K writes the offset, so whole seconds print
 	/// with no fraction part.
 	/// </summary>
-	private const string IsoUniversalDateFormatRegex = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.FFFFFFFK";
+	private const string IsoUniversalDateFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.FFFFFFFK";
 
 	/// <summary>
 	/// Returns minimum time from all arguments.
@@ -32,8 +32,7 @@ public static class DateTimeHelper {
 	}
 
 	public static string FormatIso8601(this DateTimeOffset time) {
-		var invariant = time;
-		return invariant.ToString(IsoUniversalDateFormatRegex, CultureInfo.InvariantCulture);
+		return time.ToString(IsoUniversalDateFormat, CultureInfo.InvariantCulture);
 	}
 
 	public static string ToSqlString(this DateTime time) {

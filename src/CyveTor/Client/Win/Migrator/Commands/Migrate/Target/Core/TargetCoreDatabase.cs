@@ -99,14 +99,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             }
         }
 
-        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogkey, int lastSequence, int contentId, CancellationToken cancellationToken)
+        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogKey, int lastSequence, int contentId, CancellationToken cancellationToken)
         {
             using (DebugServices.Performance.Measure())
             {
                 // The change-log key is used as the table name and cannot be bound as a parameter,
                 // so it is quoted as an identifier with embedded double quotes doubled; a null key
                 // yields an empty quoted name.
-                var commandText = "INSERT INTO \"" + changeLogkey?.Replace("\"", "\"\"") + "\" (\"Sequence\", \"ContentId\") VALUES (@" + nameof(lastSequence) + ", @" + nameof(contentId) + ")";
+                var commandText = "INSERT INTO \"" + changeLogKey?.Replace("\"", "\"\"") + "\" (\"Sequence\", \"ContentId\") VALUES (@" + nameof(lastSequence) + ", @" + nameof(contentId) + ")";
                 return transaction.QueryAsync(commandText, DbQueryParameter.Create(nameof(lastSequence), lastSequence), DbQueryParameter.Create(nameof(contentId), contentId), cancellationToken);
             }
         }

@@ -17,7 +17,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.AutoTagTim
                 {"Activity", data.Activity},
                 {"ActivityCategory", data.ActivityCategory},
                 {"Intensity", data.Intensity},
-                {"ValueIndex", data.ValueIndex != null ? data.ValueIndex.Value : (int?) 14}
+                {"ValueIndex", data.ValueIndex ?? 14}
             };
 
             // Each optional setting below is added only when present, so the key is absent rather

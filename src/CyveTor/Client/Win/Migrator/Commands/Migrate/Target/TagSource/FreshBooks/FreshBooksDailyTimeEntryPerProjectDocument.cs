@@ -18,8 +18,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
         {
             // Takes the text before the first underscore and parses it as Unix time. An index
             // without an underscore is parsed whole.
-            string dateWithProjectId = Index.Split(new[] { '_' }).First();
-            return dateWithProjectId.ParseUnixTime();
+            string datePart = Index.Split(new[] { '_' }).First();
+            return datePart.ParseUnixTime();
         }
 
         public int GetProjectId()

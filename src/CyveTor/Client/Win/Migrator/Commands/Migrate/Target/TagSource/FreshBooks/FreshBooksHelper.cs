@@ -18,7 +18,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
             SourceFreshBooksTagSourceSettings sourceTagSourceInstanceTags = (SourceFreshBooksTagSourceSettings) document.Settings.ConvertTo(typeof(SourceFreshBooksTagSourceSettings));
             // The query is lazy. Records are read only when ToArray runs below, so the
             // cancellation token is used at that point.
-            var dasdasd = sourceDatabaseReader.GetFreshBooksDailyTimeEntryPerProjectDocuments(cancellationToken).Select(x => CreateDocument(x));
+            var dailyDocuments = sourceDatabaseReader.GetFreshBooksDailyTimeEntryPerProjectDocuments(cancellationToken).Select(x => CreateDocument(x));
             var targetTagSourceInstanceTags = new FreshBooksTagSourceSettings()
             {
                 EnableRounding = sourceTagSourceInstanceTags.EnableRounding,
@@ -30,7 +30,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
                 ProjectModelItems = sourceTagSourceInstanceTags.ProjectModelItems,
                 RoundingOption = sourceTagSourceInstanceTags.RoundingOption,
                 RoundingPrecisionInMinutes = sourceTagSourceInstanceTags.RoundingPrecisionInMinutes,
-                Documents = dasdasd.ToArray()
+                Documents = dailyDocuments.ToArray()
             };
             document.Settings = targetTagSourceInstanceTags.GetExpandoObject();
             return document;
