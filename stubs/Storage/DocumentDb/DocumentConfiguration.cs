@@ -30,8 +30,6 @@ namespace Shared.Storage.DocumentDb
             return this;
         }
 
-        public DocumentConfiguration<T> StoredIn(string name) => Name(name);
-
         /// <summary>With autoAssign false, a document that already carries a non-zero id keeps it on create.</summary>
         public DocumentConfiguration<T> Id(Func<T, int> id, bool autoAssign)
         {
@@ -40,13 +38,6 @@ namespace Shared.Storage.DocumentDb
             return this;
         }
 
-        public DocumentConfiguration<T> AutoGenerateId(Func<T, int> id) => Id(id, true);
-
-        public DocumentConfiguration<T> UsesWriteOnceCache(Func<T, int> id, bool autoAssign) => Id(id, autoAssign);
-
-        /// <summary>Ids are integers drawn from the collection's sequence, which is what this store does.</summary>
-        public DocumentConfiguration<T> FetchesKeysUsingRangesOfInteger() => this;
-
         public DocumentConfiguration<T> Key(Func<T, string> key, Func<string, string> normalize)
         {
             KeySelector = key;
@@ -54,20 +45,12 @@ namespace Shared.Storage.DocumentDb
             return this;
         }
 
-        public DocumentConfiguration<T> FetchesKeysUsing(Func<T, string> key, Func<string, string> normalize) => Key(key, normalize);
-
-        public DocumentConfiguration<T> ValidateTypeNameCasing(Func<T, string> key, Func<string, string> normalize) => Key(key, normalize);
-
         /// <summary>The store stamps a new change timestamp on every save.</summary>
         public DocumentConfiguration<T> ChangeTime(Func<T, string> timestamp)
         {
             HasChangeTime = true;
             return this;
         }
-
-        public DocumentConfiguration<T> HasTimestamp(Func<T, string> timestamp) => ChangeTime(timestamp);
-
-        public DocumentConfiguration<T> AddProperty(Func<T, string> timestamp) => ChangeTime(timestamp);
 
         /// <summary>With autoAssign the store sets the current UTC time on save; otherwise it keeps the document's own value.</summary>
         public DocumentConfiguration<T> UpdatedTime(Func<T, DateTime> updatedTime, bool autoAssign)
@@ -77,17 +60,11 @@ namespace Shared.Storage.DocumentDb
             return this;
         }
 
-        public DocumentConfiguration<T> AddProperty(Func<T, DateTime> updatedTime, bool autoAssign = true) => UpdatedTime(updatedTime, autoAssign);
-
         public DocumentConfiguration<T> Metadata(Func<T, DocumentMetadata, T> applyMetadata)
         {
             MetadataApplier = applyMetadata;
             return this;
         }
-
-        public DocumentConfiguration<T> AddVersioning(Func<T, DocumentMetadata, T> applyMetadata) => Metadata(applyMetadata);
-
-        public DocumentConfiguration<T> RetrievesCacheTimestampUsing(Func<T, DocumentMetadata, T> applyMetadata) => Metadata(applyMetadata);
     }
 
     public class DocumentMetadata
@@ -96,8 +73,6 @@ namespace Shared.Storage.DocumentDb
         public string Key { get; }
         public string Timestamp { get; }
         public DateTime UpdatedTime { get; }
-        public string Version => Timestamp;
-        public DateTime UpdatedUtcTime => UpdatedTime;
 
         public DocumentMetadata(int id, string key, string timestamp, DateTime updatedTime)
         {

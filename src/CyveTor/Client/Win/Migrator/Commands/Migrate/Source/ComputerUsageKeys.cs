@@ -24,7 +24,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// This must stay above _keyHashToDisplayKeyDictionary. Static fields initialize in textual
         /// order, so moving it below would make ToDictionary run on null.
         /// </summary>
-        private static readonly Dictionary<string, string> _displayToKeyKeys = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> _keyToDisplayKeys = new Dictionary<string, string>
     {
       { Active, ActiveName },
       { Away, AwayName },
@@ -32,7 +32,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
       { PowerOff, PowerOffName }
     };
 
-        private static readonly Dictionary<string, string> _idToDisplayKeys = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> _displayKeyToDisplayNames = new Dictionary<string, string>
     {
       { ActiveName, "" },
       { AwayName, "" },
@@ -42,9 +42,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         /// <summary>
         /// The lookup is keyed by the hash of the full prefixed key, such as "ManicTime/Away". The
-        /// value is the bare name used by _idToDisplayKeys.
+        /// value is the bare name used by _displayKeyToDisplayNames.
         /// </summary>
-        private static readonly Dictionary<string, string> _keyHashToDisplayKeyDictionary = _displayToKeyKeys.ToDictionary(kv => kv.Key.GetHash(), kv => kv.Value);
+        private static readonly Dictionary<string, string> _keyHashToDisplayKeyDictionary = _keyToDisplayKeys.ToDictionary(kv => kv.Key.GetHash(), kv => kv.Value);
 
         public static string GetDisplayKeyFromKeyHash( string keyHash )
         {
@@ -57,7 +57,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public static string GetDisplayNameFromKeyHash( string keyHash )
         {
             var key = GetDisplayKeyFromKeyHash( keyHash );
-            return key != null ? _idToDisplayKeys.GetValueOrDefault( key ) : null;
+            return key != null ? _displayKeyToDisplayNames.GetValueOrDefault( key ) : null;
         }
 
         public static string GetKeyHashFromKey( string key )

@@ -16,23 +16,23 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public static readonly string WebSites = Get(WebSitesName);
         public static readonly string Files = Get(FilesName);
 
-        private static readonly Dictionary<string, string> _displayToKeyKeys = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> _keyToDisplayKeys = new Dictionary<string, string>
     {
       { WebSites, WebSitesName },
       { Files, FilesName }
     };
 
-        private static readonly Dictionary<string, string> _idToDisplayKeys = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> _displayKeyToDisplayNames = new Dictionary<string, string>
     {
       { WebSitesName, "Websites" },
       { FilesName, "Files" }
     };
 
         /// <summary>
-        /// This depends on _displayToKeyKeys being initialized first, so keep this declaration
+        /// This depends on _keyToDisplayKeys being initialized first, so keep this declaration
         /// below it.
         /// </summary>
-        private static readonly Dictionary<string, string> _keyHashToDisplayKeyDictionary = _displayToKeyKeys.ToDictionary( kv => kv.Key.GetHash(), kv => kv.Value );
+        private static readonly Dictionary<string, string> _keyHashToDisplayKeyDictionary = _keyToDisplayKeys.ToDictionary( kv => kv.Key.GetHash(), kv => kv.Value );
 
         public static string GetDisplayKeyFromKeyHash( string keyHash )
         {
@@ -45,7 +45,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public static string GetDisplayNameFromKeyHash( string keyHash )
         {
             var key = GetDisplayKeyFromKeyHash( keyHash );
-            return key != null ? _idToDisplayKeys.GetValueOrDefault( key ) : null;
+            return key != null ? _displayKeyToDisplayNames.GetValueOrDefault( key ) : null;
         }
 
         public static string GetKeyHashFromKey( string key )

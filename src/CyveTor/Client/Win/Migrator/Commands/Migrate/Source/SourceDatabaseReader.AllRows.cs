@@ -48,10 +48,9 @@ public partial class SourceDatabaseReader
         // per row.
         foreach (object[] values in cn.ExecuteReader(sql))
         {
-            SourceTimeSheet tagShortcut = JsonConvert.DeserializeObject<SourceTimeSheet>(
+            yield return JsonConvert.DeserializeObject<SourceTimeSheet>(
                 (string)values[0],
                 SerializerSettings.Default)!;
-            yield return tagShortcut;
         }
     }
 

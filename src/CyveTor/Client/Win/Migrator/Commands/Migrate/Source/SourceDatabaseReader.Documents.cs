@@ -94,7 +94,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceTimeline> GetTimelinesInControlOrder(CancellationToken cancellationToken)
         {
-            using (TraceScope.StartLevel(4, "SourceDatabaseReader.GetTimelines"))
+            using (TraceScope.StartLevel(4, "SourceDatabaseReader.GetTimelinesInControlOrder"))
             using (SqlCeConnection connection = OpenConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();

@@ -13,11 +13,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// Lazy iterator: the connection opens only when enumeration starts and stays open until
         /// the caller finishes or disposes the enumerator.
         /// </summary>
-        public IEnumerable<SourceFolder> GetFoldersById(int activityId, CancellationToken cancellationToken)
+        public IEnumerable<SourceFolder> GetFoldersById(int folderId, CancellationToken cancellationToken)
         {
             using (var db = OpenConnection(cancellationToken))
             {
-                var query = String.Format("select Id2, FolderId, StartDate, EndDate FROM Activity WHERE ActivityType=1 AND FolderId = {0} ORDER BY Item_Position", activityId);
+                var query = String.Format("select Id2, FolderId, StartDate, EndDate FROM Activity WHERE ActivityType=1 AND FolderId = {0} ORDER BY Item_Position", folderId);
                 var results = db.ExecuteReader(query);
 
                 foreach (var result in results)

@@ -93,7 +93,7 @@ WHERE TagSource.IsEnabled = 1"))
         /// Reads caches of enabled tag sources only, using the same Id join and lazy reading as the
         /// instance documents.
         /// </summary>
-        public IEnumerable<SourceTagSourceInstanceCacheDocument> ReadActiveTagCacheDocuments(
+        public IEnumerable<SourceTagSourceInstanceCacheDocument> ReadTagSourceInstanceCacheDocuments(
             CancellationToken token)
         {
             token.ThrowIfCancellationRequested();

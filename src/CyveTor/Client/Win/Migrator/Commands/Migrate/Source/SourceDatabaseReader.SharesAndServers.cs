@@ -16,16 +16,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         ///     Reads <see cref="SourceTimelineShare" />.
         /// </summary>
-        public IEnumerable<SourceTimelineShare> ReadTimelineShares(CancellationToken pCancellationToken = default)
+        public IEnumerable<SourceTimelineShare> ReadTimelineShares(CancellationToken cancellationToken = default)
         {
             const string query = "SELECT TimelineShareID, TimelineID, IsPublic, AllowRenaming, [Key] FROM TimelineShare";
 
             // The check runs only when enumeration begins, not when the method is called, because
             // this is an iterator; a token cancelled later is seen only by the connection call.
-            pCancellationToken.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             // The connection stays open until the caller finishes enumerating or disposes the
             // enumerator, so partial enumeration should be disposed.
-            using (var conn = OpenConnection(pCancellationToken))
+            using (var conn = OpenConnection(cancellationToken))
             {
                 // Column positions below follow the order in the query text, so the two must
                 // change together.
@@ -46,12 +46,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         ///     Reads <see cref="SourceServer" />.
         /// </summary>
-        public IEnumerable<SourceServer> GetServer(CancellationToken pCancellationToken = default)
+        public IEnumerable<SourceServer> GetServer(CancellationToken cancellationToken = default)
         {
             const string query = "SELECT ServerID, UserID, LastActivityDate, LastTagListUpdate, AllowPublicTagList, Salt, ApproveTagsMode FROM Server";
 
-            pCancellationToken.ThrowIfCancellationRequested();
-            using (var conn = OpenConnection(pCancellationToken))
+            cancellationToken.ThrowIfCancellationRequested();
+            using (var conn = OpenConnection(cancellationToken))
             {
                 foreach (object[] row in conn.ExecuteReader(query))
                 {
@@ -71,12 +71,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         ///     Reads <see cref="SourceServerDocument" />.
         /// </summary>
-        public IEnumerable<SourceServerDocument> GetServerDocument(CancellationToken pCancellationToken = default)
+        public IEnumerable<SourceServerDocument> GetServerDocument(CancellationToken cancellationToken = default)
         {
             const string query = "SELECT ServerDocumentID, Payload, IsUploaded FROM ServerDocument";
 
-            pCancellationToken.ThrowIfCancellationRequested();
-            using (var conn = OpenConnection(pCancellationToken))
+            cancellationToken.ThrowIfCancellationRequested();
+            using (var conn = OpenConnection(cancellationToken))
             {
                 foreach (object[] row in conn.ExecuteReader(query))
                 {

@@ -95,18 +95,17 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // The stored list is keyed by an integer id, and its keys are fetched by timestamp
             // through a SHA-256 hash of that timestamp.
             var configuration = DocumentConfiguration.Create<TagCombinationListDto>()
-                .StoredIn("TagCombinationLists")
-                .UsesWriteOnceCache(o => o.TagCombinationListId, false)
-                .FetchesKeysUsingRangesOfInteger()
-                .FetchesKeysUsing(o => o.Timestamp, o => ComputeHash(o))
-                .HasTimestamp(o => o.Timestamp)
-                .RetrievesCacheTimestampUsing((o, metadata) =>
+                .Name("TagCombinationLists")
+                .Id(o => o.TagCombinationListId, false)
+                .Key(o => o.Timestamp, o => ComputeHash(o))
+                .ChangeTime(o => o.Timestamp)
+                .Metadata((o, metadata) =>
                 {
                     // The id and version come from document metadata on retrieval, so the DTO's
                     // own values for these are overwritten here; Convert.ToInt32 throws if the id
                     // is not a number in Int32 range.
                     o.TagCombinationListId = Convert.ToInt32(metadata.Id);
-                    o.CacheTimestamp = metadata.Version;
+                    o.CacheTimestamp = metadata.Timestamp;
                     return o;
                 });
             

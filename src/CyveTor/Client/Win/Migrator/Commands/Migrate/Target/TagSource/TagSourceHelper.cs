@@ -33,7 +33,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             // Materialized once so each map entry can search it without re-reading the source
             // database.
-            var cachedDocuments = sourceDatabaseReader.ReadActiveTagCacheDocuments(cancellationToken)
+            var cachedDocuments = sourceDatabaseReader.ReadTagSourceInstanceCacheDocuments(cancellationToken)
                 .ToArray();
 
             // Only instances that survived migration appear in the map, so caches of skipped

@@ -18,11 +18,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // The store configuration is applied in the constructor, so it is in place before any
             // SaveAsync call reaches the database.
             documentDatabase.Configure<TagSourceInstanceDocument>(x => x
-                .AutoGenerateId(y => y.TagSourceInstanceId)
-                .ValidateTypeNameCasing(y => y.Name, y => y.ToLower())
-                .AddProperty(y => y.Timestamp)
-                .AddProperty(y => y.UpdatedUtcTime, autoAssign: false)
-                .AddVersioning((y, z) => new TagSourceInstanceDocument(z.Id, y.ServiceProviderId, y.Name, y.StartingTags, y.IsApprovedTagSource, y.Settings, z.UpdatedUtcTime, z.Timestamp))
+                .Id(y => y.TagSourceInstanceId, true)
+                .Key(y => y.Name, y => y.ToLower())
+                .ChangeTime(y => y.Timestamp)
+                .UpdatedTime(y => y.UpdatedUtcTime, false)
+                .Metadata((y, z) => new TagSourceInstanceDocument(z.Id, y.ServiceProviderId, y.Name, y.StartingTags, y.IsApprovedTagSource, y.Settings, z.UpdatedTime, z.Timestamp))
             );
         }
 
