@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -39,7 +40,7 @@ namespace ClientMigrator.Tests
                 return new JObject[0];
             command.CommandText = $"SELECT Document FROM \"{collection}\" ORDER BY Id";
             using var reader = command.ExecuteReader();
-            var documents = new System.Collections.Generic.List<JObject>();
+            var documents = new List<JObject>();
             while (reader.Read())
                 documents.Add(JObject.Parse(reader.GetString(0)));
             return documents.ToArray();

@@ -14,7 +14,7 @@ namespace Finkit.ManicTime.Shared
         public DynamicSettings Settings { get; private set; }
 
         /// <summary>Replaces the held settings.</summary>
-        protected void As(DynamicSettings settings)
+        protected void SetSettings(DynamicSettings settings)
         {
             Settings = settings;
         }

@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace Finkit.ManicTime.Common
 {
-    public static partial class ValueParsingExtensions
+    public static class ValueParsingExtensions
     {
         public static string ParseToString(this object value)
         {

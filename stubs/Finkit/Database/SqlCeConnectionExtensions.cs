@@ -9,7 +9,7 @@ using Microsoft.Data.Sqlite;
 
 namespace Finkit.ManicTime.Shared.Database
 {
-    public static partial class SqlCeConnectionExtensions
+    public static class SqlCeConnectionExtensions
     {
         /// <summary>
         /// Reads the rows lazily, each as the values of the query's columns in order. A NULL is null, and a value has
@@ -55,8 +55,8 @@ namespace Finkit.ManicTime.Shared.Database
         private static object ReadValue(SqliteDataReader reader, int ordinal)
         {
             var type = reader.GetDataTypeName(ordinal).ToUpperInvariant();
-            var size = type.IndexOf('(');
-            switch (size < 0 ? type.Trim() : type.Substring(0, size).Trim())
+            var sizeStart = type.IndexOf('(');
+            switch (sizeStart < 0 ? type.Trim() : type.Substring(0, sizeStart).Trim())
             {
                 case "BIT": return reader.GetBoolean(ordinal);
                 case "TINYINT": return reader.GetByte(ordinal);

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace Finkit.ManicTime.Shared
 {
-    public static partial class JsonExtensions
+    public static class JsonExtensions
     {
         public static string SerializeToJsonString(this object value) => JsonConvert.SerializeObject(value);
     }

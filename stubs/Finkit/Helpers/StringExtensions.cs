@@ -5,7 +5,7 @@ using System.Text;
 
 namespace Finkit.ManicTime.Shared.Helpers
 {
-    public static partial class StringExtensions
+    public static class StringExtensions
     {
         /// <summary>
         /// A stable hash of the text: the hex digits of the MD5 of its UTF-8 bytes.

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace Shared.Storage.Helpers
 {
-    public static partial class ObjectConversionExtensions
+    public static class ObjectConversionExtensions
     {
         public static int ToInt(this object value)
         {

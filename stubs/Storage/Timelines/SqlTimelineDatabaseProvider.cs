@@ -31,8 +31,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 
         public async Task CreateChangeLogTablesAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
         {
-            var database = (DatabaseTransaction)transaction;
-            using (var command = database.CreateCommand(
+            using (var command = ((DatabaseTransaction)transaction).CreateCommand(
                 "CREATE TABLE " + DatabaseTransaction.Quote(changeLogKey) + " (\"Sequence\" INTEGER NOT NULL, \"ContentId\" INTEGER NOT NULL);" +
                 "CREATE TABLE " + DatabaseTransaction.Quote(GetChangeLogContentTable(changeLogKey).Name) + " (\"Id\" INTEGER PRIMARY KEY, \"Content\" BLOB NOT NULL)"))
             {

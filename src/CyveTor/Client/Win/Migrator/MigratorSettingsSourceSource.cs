@@ -23,7 +23,7 @@ namespace CyveTor.Client.Win.Migrator
             DynamicSettings settings,
             CancellationToken cancellationToken)
         {
-            As(settings);
+            SetSettings(settings);
             return Task.FromResult(true);
         }
     }
