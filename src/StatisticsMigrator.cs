@@ -61,18 +61,18 @@ internal static class StatisticsMigrator
             .ReadTimelines(cancellationToken)
             .ToArray();
 
-        var sourceStatistics = new List<StatisticsGroupDto>();
+        var statisticsGroupDtos = new List<StatisticsGroupDto>();
 
         foreach (var statisticsGroup in statisticsGroups)
         {
             // Filtered lazily against the full array for each group, so the cost grows with groups
             // times statistics; acceptable for the small tables being migrated.
-            var statistic = statistics.Where(x =>
+            var groupStatistics = statistics.Where(x =>
                 statisticsGroup.Id == x.StatisticsGroupId);
 
             var statisticsDtos = new List<StatisticsDto>();
 
-            foreach (var globalStatistic in statistic)
+            foreach (var globalStatistic in groupStatistics)
             {
                 var sourceTimeline = timelines
                     .FirstOrDefault(x => x.Id == globalStatistic.TimelineId);
@@ -205,7 +205,7 @@ internal static class StatisticsMigrator
 
             // Id 0 leaves the target id unassigned, and the creation time is the moment of
             // migration rather than the source's timestamp.
-            sourceStatistics.Add(new StatisticsGroupDto(
+            statisticsGroupDtos.Add(new StatisticsGroupDto(
                 0,
                 statisticsGroup.Name,
                 statisticsGroup.GroupType,
@@ -217,7 +217,7 @@ internal static class StatisticsMigrator
                 statisticsDtos));
         }
 
-        return sourceStatistics.ToArray();
+        return statisticsGroupDtos.ToArray();
     }
 
     private static String GetFullName(String sourceTimelineName, SourceGroup @group)

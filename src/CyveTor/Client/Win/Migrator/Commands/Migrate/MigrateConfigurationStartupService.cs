@@ -24,7 +24,7 @@ public class MigrateConfigurationStartupService : IStartupService
     private readonly TempFileHandler tempFileHandler;
 
     private string SourceDatabasePath = null!;
-    private string SourceExportDatabaseFileName = null!;
+    private string SourceExportDatabasePath = null!;
     private string TargetDatabasePath = null!;
     private string? UserDataDirectory;
     private string TemporaryTargetDatabasePath = null!;
@@ -48,9 +48,9 @@ public class MigrateConfigurationStartupService : IStartupService
         var settings = this.appSettings.GetCurrentSettings();
         // When no user data directory is configured, the source file name falls back to the
         // default ".sdf" name, which also seeds the temporary export name.
-        var userDataDirectory = settings.Value(x => x.UserDataDirectory)?.ToString() ?? SourceDatabaseFileName;
-        this.SourceDatabasePath = Path.Combine(settings.Value(x => x.LoggingDataDirectory), userDataDirectory);
-        this.SourceExportDatabaseFileName = Path.Combine(settings.Value(x => x.TemporaryDataDirectory), this.GetTemporaryFileName(userDataDirectory));
+        var sourceFileName = settings.Value(x => x.UserDataDirectory)?.ToString() ?? SourceDatabaseFileName;
+        this.SourceDatabasePath = Path.Combine(settings.Value(x => x.LoggingDataDirectory), sourceFileName);
+        this.SourceExportDatabasePath = Path.Combine(settings.Value(x => x.TemporaryDataDirectory), this.GetTemporaryFileName(sourceFileName));
         this.TargetDatabasePath = Path.Combine(settings.Value(x => x.LoggingDataDirectory), TargetDatabaseFileName);
         this.TemporaryTargetDatabasePath = Path.Combine(settings.Value(x => x.TemporaryDataDirectory), this.GetTemporaryFileName(TargetDatabaseFileName));
         this.UserDataDirectory = settings.Value(x => x.UserDataDirectory)?.ToString();
@@ -84,7 +84,7 @@ public class MigrateConfigurationStartupService : IStartupService
                 Directory.CreateDirectory(settings.Value(x => x.TemporaryDataDirectory));
             }
 
-            await FileHelper.CopyAsync(this.SourceDatabasePath, this.SourceExportDatabaseFileName, true, progress, cancellationToken).ConfigureAwait(false);
+            await FileHelper.CopyAsync(this.SourceDatabasePath, this.SourceExportDatabasePath, true, progress, cancellationToken).ConfigureAwait(false);
         }
 
         // Cancellation is checked after the copy so a cancelled run never deletes the temporary

@@ -30,7 +30,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
     {
       public double Weight { get; set; }
     }
-    private readonly List<ProgressStep> ProgressIntervals = new List<ProgressStep>();
+    private readonly List<ProgressStep> progressSteps = new List<ProgressStep>();
     /// <summary>
     /// The share of a step outside the data migration, which takes the rest.
     /// </summary>
@@ -41,15 +41,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
     /// </summary>
     public Action<long> GetReporter(long totalValue, double totalPct)
     {
-      var totalInterval = new ProgressStep();
-      this.ProgressIntervals.Add(totalInterval);
+      var step = new ProgressStep();
+      this.progressSteps.Add(step);
       return (value) =>
       {
         // The value is clamped to 0..totalValue so the step never exceeds its share; a totalValue
         // of zero divides by zero.
-        totalInterval.Weight = Math.Max(Math.Min(value, totalValue), 0) * totalPct / totalValue;
+        step.Weight = Math.Max(Math.Min(value, totalValue), 0) * totalPct / totalValue;
         // The sum is rounded to an int, so steps whose weights add to 100 print 100.
-        this.ReportProgress(Convert.ToInt32(this.ProgressIntervals.Sum(s => s.Weight)));
+        this.ReportProgress(Convert.ToInt32(this.progressSteps.Sum(s => s.Weight)));
       };
     }
 

@@ -37,7 +37,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     var groupStatistics = new SourceDbGroupStatistics
                     {
                         Key = SqlCeReader.GetString(values[0]),
-                        Statistics = SqlCeReader.GetLong(values[1])
+                        Count = SqlCeReader.GetLong(values[1])
                     };
                     // The connection and the measurement scope stay open while the caller holds
                     // this enumerator. They close only when the loop finishes or the enumerator is

@@ -413,10 +413,8 @@ from Timesheets";
 				if (jsonString == null)
 					return null;
 			
-				var tagDocument =
+				return
 					JsonConvert.DeserializeObject<SourceLastActiveTagController>(jsonString, SerializerSettings.Default);
-
-				return tagDocument;
 			}
 		}
 
@@ -437,10 +435,8 @@ from Timesheets";
 				if (jsonString == null)
 					return null;
 
-				var tagDocument =
+				return
 					JsonConvert.DeserializeObject<SourceLastStopwatchTag>(jsonString, SerializerSettings.Default);
-
-				return tagDocument;
 			}
 		}
 
@@ -461,10 +457,8 @@ from Timesheets";
 				if (jsonString == null)
 					return null;
 
-				var tagDocument =
+				return
 					JsonConvert.DeserializeObject<SourceLastTimerDurations>(jsonString, SerializerSettings.Default);
-
-				return tagDocument;
 			}
 		}
 	}

@@ -31,7 +31,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     if( element.IsEmpty || element.Name.LocalName == "Slots" )
                         continue;
 
-                    object obj;
+                    object value;
 
                     // A related id is emitted only if it parses as an int and has an entry in the
                     // map, and the mapped id is emitted in its place. For example, "12" with map
@@ -44,14 +44,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                         if( !relatedActivityIdMap.ContainsKey( activityId ) )
                             continue;
 
-                        obj = relatedActivityIdMap[activityId];
+                        value = relatedActivityIdMap[activityId];
                     }
                     else
-                        obj = element.Value;
+                        value = element.Value;
 
                     // Repeated element names are not merged, so each one yields its own pair in
                     // document order.
-                    yield return new KeyValuePair<string, object>( element.Name.LocalName, obj );
+                    yield return new KeyValuePair<string, object>( element.Name.LocalName, value );
                 }
             }
         }

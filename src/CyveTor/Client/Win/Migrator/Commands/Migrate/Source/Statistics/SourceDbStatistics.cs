@@ -79,7 +79,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         public string GroupingType { get; set; }
 
         public string Key { get; set; }
-        public long Statistics { get; set; }
+        public long Count { get; set; }
 
         public static SourceDbGroupStatistics Map(object[] values) => new SourceDbGroupStatistics
         {

@@ -15,24 +15,24 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
         /// </summary>
         public static SourceTagSourceInstanceDocument MigrateDocument(SourceTagSourceInstanceDocument document, SourceDatabaseReader sourceDatabaseReader, CancellationToken cancellationToken)
         {
-            SourceFreshBooksTagSourceSettings sourceTagSourceInstanceTags = (SourceFreshBooksTagSourceSettings) document.Settings.ConvertTo(typeof(SourceFreshBooksTagSourceSettings));
+            SourceFreshBooksTagSourceSettings sourceSettings = (SourceFreshBooksTagSourceSettings) document.Settings.ConvertTo(typeof(SourceFreshBooksTagSourceSettings));
             // The query is lazy. Records are read only when ToArray runs below, so the
             // cancellation token is used at that point.
             var dailyDocuments = sourceDatabaseReader.GetFreshBooksDailyTimeEntryPerProjectDocuments(cancellationToken).Select(x => CreateDocument(x));
-            var targetTagSourceInstanceTags = new FreshBooksTagSourceSettings()
+            var targetSettings = new FreshBooksTagSourceSettings()
             {
-                EnableRounding = sourceTagSourceInstanceTags.EnableRounding,
-                FreshBooksOAuthCredentials = sourceTagSourceInstanceTags.FreshBooksOAuthCredentials,
-                GroupByOption = sourceTagSourceInstanceTags.GroupByOption,
-                LastWorkUpdateFrom = sourceTagSourceInstanceTags.LastWorkUpdateFrom,
-                LastWorkUpdateTo = sourceTagSourceInstanceTags.LastWorkUpdateTo,
-                NeverRoundToZero = sourceTagSourceInstanceTags.NeverRoundToZero,
-                ProjectModelItems = sourceTagSourceInstanceTags.ProjectModelItems,
-                RoundingOption = sourceTagSourceInstanceTags.RoundingOption,
-                RoundingPrecisionInMinutes = sourceTagSourceInstanceTags.RoundingPrecisionInMinutes,
+                EnableRounding = sourceSettings.EnableRounding,
+                FreshBooksOAuthCredentials = sourceSettings.FreshBooksOAuthCredentials,
+                GroupByOption = sourceSettings.GroupByOption,
+                LastWorkUpdateFrom = sourceSettings.LastWorkUpdateFrom,
+                LastWorkUpdateTo = sourceSettings.LastWorkUpdateTo,
+                NeverRoundToZero = sourceSettings.NeverRoundToZero,
+                ProjectModelItems = sourceSettings.ProjectModelItems,
+                RoundingOption = sourceSettings.RoundingOption,
+                RoundingPrecisionInMinutes = sourceSettings.RoundingPrecisionInMinutes,
                 Documents = dailyDocuments.ToArray()
             };
-            document.Settings = targetTagSourceInstanceTags.GetExpandoObject();
+            document.Settings = targetSettings.GetExpandoObject();
             return document;
         }
 

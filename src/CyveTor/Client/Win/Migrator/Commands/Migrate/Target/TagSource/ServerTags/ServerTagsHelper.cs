@@ -12,10 +12,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.ServerTa
         /// </summary>
         public static SourceTagSourceInstanceDocument MigrateDocument(SourceTagSourceInstanceDocument document, MigrationInfo migrationInfo)
         {
-            SourceServerTagSourceSettings sourceTagSourceInstanceTags = (SourceServerTagSourceSettings) document.Settings.ConvertTo(typeof(SourceServerTagSourceSettings));
+            SourceServerTagSourceSettings sourceSettings = (SourceServerTagSourceSettings) document.Settings.ConvertTo(typeof(SourceServerTagSourceSettings));
             ServerTagSourceSettings serverTagSourceSettings;
 
-            if (!(migrationInfo.AppId == sourceTagSourceInstanceTags.appId)) {
+            if (!(migrationInfo.AppId == sourceSettings.appId)) {
                 return null;
             } else {
                 // Only the settings object is replaced, with one built from an empty string. The
