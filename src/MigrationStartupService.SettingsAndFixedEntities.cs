@@ -69,31 +69,25 @@ internal partial class MigrationStartupService : IStartupService
 		using var mt = MeasureTime.Start( "Read files" );
 		if( changeLogName.Equals( ChangeLogSchemas.Document.ChangeLogName ) )
 		{
-			var folderKeys = new
-								  {
-									  folderKeysHashes = new[]
+			var folderKeysHashes = new[]
 														  {
 															  DocumentFolderKeys.GetKeyHashFromKey(
 																	DocumentFolderKeys.WebSites ),
 															  DocumentFolderKeys.GetKeyHashFromKey(
 																	DocumentFolderKeys.Files )
-														  }
-								  };
+														  };
 
-			var sourceFolders = sourceDatabaseReader.GetFolders( folderKeys.folderKeysHashes, cancellationToken );
+			var sourceFolders = sourceDatabaseReader.GetFolders( folderKeysHashes, cancellationToken );
 			// ToDictionary throws ArgumentException if the reader returns two folders with the
 			// same Id.
-			var folderKeysFolders = new
-										 {
-											 folderKeysFolders = sourceFolders.ToDictionary(
-												   sourceFolder => sourceFolder.Id )
-										 };
+			var folderKeysFolders = sourceFolders.ToDictionary(
+												   sourceFolder => sourceFolder.Id );
 
 			// Collects every required folder key missing from the source, so the error names all
 			// missing folders at once rather than only the first.
-			var nonExistingFolders = folderKeys.folderKeysHashes.Where(
+			var nonExistingFolders = folderKeysHashes.Where(
 														 item =>
-														 folderKeysFolders.folderKeysFolders.Values.All(
+														 folderKeysFolders.Values.All(
 															   folder => folder.Key != item ) )
 												.Select(
 														 DocumentFolderKeys.GetDisplayKeyFromKeyHash )
@@ -112,11 +106,11 @@ internal partial class MigrationStartupService : IStartupService
 
 			// The order of the folder key hashes sets the migration order: web sites first, then
 			// files. First cannot throw here because every hash was checked as present above.
-			foreach( var folderKeysFolder in folderKeys.folderKeysHashes.Select( item => folderKeysFolders.folderKeysFolders.Values.First( folder => folder.Key == item
+			foreach( var folderKeysFolder in folderKeysHashes.Select( item => folderKeysFolders.Values.First( folder => folder.Key == item
 																									 ) ) )
 			{
 				TryMigrateFolder( changeLogName, folderKeysFolder.Id, folderIdMap,
-							folderKeysFolders.folderKeysFolders, changes, ref randomSequence,
+							folderKeysFolders, changes, ref randomSequence,
 							ref randomDocumentIndex );
 			}
 
@@ -125,9 +119,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		if( changeLogName.Equals( ChangeLogSchemas.ComputerUsage.ChangeLogName ) )
 		{
-			var groupKeys = new
-							{
-								groupKeysHashes = new[]
+			var groupKeysHashes = new[]
 												 {
 													 ComputerUsageKeys.GetKeyHashFromKey(
 														   ComputerUsageKeys.Active ),
@@ -137,18 +129,14 @@ internal partial class MigrationStartupService : IStartupService
 														   ComputerUsageKeys.SessionLocked ),
 													 ComputerUsageKeys.GetKeyHashFromKey(
 														   ComputerUsageKeys.PowerOff ),
-												 }
-							};
-			var sourceGroups = sourceDatabaseReader.GetGroups( groupKeys.groupKeysHashes, cancellationToken );
-			var idGroupKeysMap = new
-								  {
-									  idGroupKeysMap =
-										   sourceGroups.ToDictionary( item => item.Id )
-								  };
+												 };
+			var sourceGroups = sourceDatabaseReader.GetGroups( groupKeysHashes, cancellationToken );
+			var idGroupKeysMap =
+										   sourceGroups.ToDictionary( item => item.Id );
 			// All four computer-usage groups are required; if any is missing the whole migration
 			// stops with an error that lists them.
-			var nonExistingGroups = groupKeys.groupKeysHashes.Where(
-									item => idGroupKeysMap.idGroupKeysMap.Values.All( group => group.Key != item ) ).Select(
+			var nonExistingGroups = groupKeysHashes.Where(
+									item => idGroupKeysMap.Values.All( group => group.Key != item ) ).Select(
 										ComputerUsageKeys.GetDisplayKeyFromKeyHash ).ToArray();
 
 			if( nonExistingGroups.Any() )
@@ -163,20 +151,17 @@ internal partial class MigrationStartupService : IStartupService
 
 			// Only folders that groups point to and that are not yet in folderIdMap are
 			// loaded; groups with no folder are skipped here.
-			var folderIds = idGroupKeysMap.idGroupKeysMap.Values.Where(
+			var folderIds = idGroupKeysMap.Values.Where(
 									item => item.FolderId.HasValue ).Select( item => item.FolderId.Value
 									 ).Distinct().Where( item => !folderIdMap.ContainsKey( item ) ).ToArray();
 
-			var folderIdFolderMap = new
-										 {
-											 folderIdFolderMap = new Dictionary<int,
-												SourceFolder>()
-										 };
+			var folderIdFolderMap = new Dictionary<int,
+												SourceFolder>();
 			// Skips the database read when no group maps to a known folder, leaving the lookup
 			// empty.
 			if( folderIds.Any() )
 			{
-				folderIdFolderMap.folderIdFolderMap.AddRange(
+				folderIdFolderMap.AddRange(
 													   sourceDatabaseReader.GetFolders(
 															 folderIds, cancellationToken ).ToDictionary(
 															 item => item.Id ) );
@@ -184,12 +169,12 @@ internal partial class MigrationStartupService : IStartupService
 
 			// Groups are migrated in the fixed order active, away, session locked, power off,
 			// whatever order the source returned them in.
-			foreach( var sourceGroup in groupKeys.groupKeysHashes.Select( item => idGroupKeysMap.
-																					 idGroupKeysMap.Values.First( group => group.Key == item )
+			foreach( var sourceGroup in groupKeysHashes.Select( item => idGroupKeysMap
+																					 .Values.First( group => group.Key == item )
 					) )
 			{
 				TryMigrateGroup( changeLogName, filesChangeLogSchema, sourceGroup.Id, folderIdMap,
-							groupIdMap, entityKeysById, idGroupKeysMap.idGroupKeysMap, folderIdFolderMap.folderIdFolderMap, changes,
+							groupIdMap, entityKeysById, idGroupKeysMap, folderIdFolderMap, changes,
 							groupKeyMap, ref randomSequence, ref randomDocumentIndex );
 			}
 			return changes.ToArray();
@@ -201,21 +186,14 @@ internal partial class MigrationStartupService : IStartupService
 
 	private Change[] ReadFolderChanges( string changeLogName, int sourceTimelineId, Dictionary<int, int> folderIdMap, RandomSequence randomSequence, int randomDocumentIndex, CancellationToken cancellationToken )
 	{
-		var folders = new
-					  {
-						  folderIdMap
-					  };
 		using var mt = MeasureTime.Start( "Read files" );
 		{
 			var sourceFolders = sourceDatabaseReader.GetFolders( sourceTimelineId, cancellationToken ).ToArray();
-			var folderKeys = new
-							 {
-								 folderIds = sourceFolders.Select( item => item.Id ).Distinct().Where( item => !folders.folderIdMap.ContainsKey( item ) ).ToArray(),
-							 };
+			var folderIds = sourceFolders.Select( item => item.Id ).Distinct().Where( item => !folderIdMap.ContainsKey( item ) ).ToArray();
 
 			// Returns nothing when every folder in this change log is already known in
 			// folderIdMap.
-			if( folderKeys.folderIds.Any() == false )
+			if( folderIds.Any() == false )
 				return new Change[ 0 ];
 
 			var changes = new List<Change>();
@@ -225,8 +203,8 @@ internal partial class MigrationStartupService : IStartupService
 				// Every folder read is passed in, but the lookup holds only the folders not yet in
 				// folderIdMap. The ref arguments change only this method's copies, so the
 				// caller's sequence and index stay the same.
-				TryMigrateFolder( changeLogName, sourceFolder.Id, folders.folderIdMap,
-							sourceFolders.Where( item => folderKeys.folderIds.Contains( item.Id ) ).ToDictionary( item => item.Id ),
+				TryMigrateFolder( changeLogName, sourceFolder.Id, folderIdMap,
+							sourceFolders.Where( item => folderIds.Contains( item.Id ) ).ToDictionary( item => item.Id ),
 							changes, ref randomSequence, ref randomDocumentIndex );
 			}
 
