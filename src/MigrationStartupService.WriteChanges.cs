@@ -20,12 +20,12 @@ internal partial class MigrationStartupService : IStartupService
 {
   /// <summary>
   /// Drains the queue into batches, serializes them in parallel and writes them in queue order.
-  /// Returns the updated node counter and how many changes without an item were written.
+  /// Returns the last content id and how many activity changes, which carry no item, were written.
   /// </summary>
-  public async Task<System.Tuple<int, int>> WriteChangeBatchesAsync(ConcurrentQueue<Change> timelineChangesQueue, int alreadyAddedNodes, int batchSize, bool isTimelineQueueFilled,
+  public async Task<System.Tuple<int, int>> WriteChangeBatchesAsync(ConcurrentQueue<Change> timelineChangesQueue, int lastContentId, int batchSize, bool isTimelineQueueFilled,
     IDatabaseTransaction transaction, string changeLogKey, CancellationToken ct)
   {
-    int skippedNodes = 0;
+    int activityChangeCount = 0;
 
     var changesForTargetDatabase = new List<Change[]>();
     // Until the queue is marked filled, only whole batches are taken so later calls can top up a
@@ -54,11 +54,11 @@ internal partial class MigrationStartupService : IStartupService
     {
       // The counter is pre-incremented, so each batch gets the next number after the ones already
       // written.
-      await this.targetCoreDatabase.UpdateRangeAsync(transaction, changeLogKey, ++alreadyAddedNodes, batch.byteList, ct).ConfigureAwait(false);
+      await this.targetCoreDatabase.UpdateRangeAsync(transaction, changeLogKey, ++lastContentId, batch.byteList, ct).ConfigureAwait(false);
       // Records the last change id of the batch against the same counter value used for the range.
-      await this.targetCoreDatabase.UpdateLastChangeAsync(transaction, changeLogKey, batch.newRange.Last().Id.ToString(), alreadyAddedNodes, ct).ConfigureAwait(false);
-      skippedNodes += batch.newRange.Count(w => w.Item == null);
+      await this.targetCoreDatabase.UpdateLastChangeAsync(transaction, changeLogKey, batch.newRange.Last().Id.ToString(), lastContentId, ct).ConfigureAwait(false);
+      activityChangeCount += batch.newRange.Count(w => w.Item == null);
     }
-    return System.Tuple.Create(alreadyAddedNodes, skippedNodes);
+    return System.Tuple.Create(lastContentId, activityChangeCount);
   }
 }

@@ -20,25 +20,25 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         {
             using (SqlCeConnection db = OpenConnection(token))
             {
-                // The reader indexes below follow this column order, so a reordered SELECT changes
+                // The row indexes below follow this column order, so a reordered SELECT changes
                 // which column each property gets.
-                foreach (object[] reader in db.ExecuteReader(@"
+                foreach (object[] row in db.ExecuteReader(@"
 SELECT Id, Title, ServerUrl, PublicKey, AuthenticationId, LastServerId, ConnectionState, UserPreferences, RowVersion, UtcCreated, UtcModified
 FROM Server"))
                 {
                     yield return new SourceServer
                     {
-                        Id = (long)reader[0],
-                        Title = (string)reader[1],
-                        ServerUrl = (string)reader[2],
-                        PublicKey = (string)reader[3],
-                        AuthenticationId = (long?)reader[4],
-                        LastServerId = (string)reader[5],
-                        ConnectionState = (string)reader[6],
-                        UserPreferences = (string)reader[7],
-                        RowVersion = (long)reader[8],
-                        UtcCreated = (DateTime)reader[9],
-                        UtcModified = (DateTime)reader[10]
+                        Id = (long)row[0],
+                        Title = (string)row[1],
+                        ServerUrl = (string)row[2],
+                        PublicKey = (string)row[3],
+                        AuthenticationId = (long?)row[4],
+                        LastServerId = (string)row[5],
+                        ConnectionState = (string)row[6],
+                        UserPreferences = (string)row[7],
+                        RowVersion = (long)row[8],
+                        UtcCreated = (DateTime)row[9],
+                        UtcModified = (DateTime)row[10]
                     };
                 }
             }
@@ -49,15 +49,15 @@ FROM Server"))
             using (SqlCeConnection db = OpenConnection(token))
             {
                 // The KeyCode is kept as stored text and is not parsed here.
-                foreach (object[] reader in db.ExecuteReader(@"
+                foreach (object[] row in db.ExecuteReader(@"
 SELECT Id, TagId, KeyCode
 FROM TagShortcut"))
                 {
                     yield return new SourceTagShortcut
                     {
-                        Id = (long)reader[0],
-                        TagId = (long)reader[1],
-                        KeyCode = (string)reader[2]
+                        Id = (long)row[0],
+                        TagId = (long)row[1],
+                        KeyCode = (string)row[2]
                     };
                 }
             }
@@ -76,7 +76,7 @@ FROM TagShortcut"))
             token.ThrowIfCancellationRequested();
             using (SqlCeConnection db = OpenConnection(token))
             {
-                foreach (object[] reader in db.ExecuteReader(
+                foreach (object[] row in db.ExecuteReader(
 @"SELECT  Data
 FROM TagSourceInstanceDocument
 INNER JOIN TagSourceInstance ON TagSourceInstance.Id = TagSourceInstanceDocument.Id
@@ -84,7 +84,7 @@ INNER JOIN TagSource ON TagSource.Id = TagSourceInstance.TagSourceId
 WHERE TagSource.IsEnabled = 1"))
                 {
                     yield return JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
-                        (string) reader[ 0 ]);
+                        (string) row[ 0 ]);
                 }
             }
         }
@@ -99,7 +99,7 @@ WHERE TagSource.IsEnabled = 1"))
             token.ThrowIfCancellationRequested();
             using (SqlCeConnection db = OpenConnection(token))
             {
-                foreach (object[] reader in db.ExecuteReader(
+                foreach (object[] row in db.ExecuteReader(
 @"SELECT  Data
 FROM TagSourceInstanceCacheDocument
 INNER JOIN TagSourceInstance ON TagSourceInstance.Id = TagSourceInstanceCacheDocument.Id
@@ -107,7 +107,7 @@ INNER JOIN TagSource ON TagSource.Id = TagSourceInstance.TagSourceId
 WHERE TagSource.IsEnabled = 1"))
                 {
                     yield return JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
-                        (string) reader[ 0 ]);
+                        (string) row[ 0 ]);
                 }
             }
         }
